@@ -1,0 +1,41 @@
+using TMPro;
+using UnityEngine;
+
+public class DialoguePanelUI : MonoBehaviour
+{
+    [SerializeField]
+    private TMP_Text text;
+
+    [SerializeField]
+    private TMP_Text nameText;
+
+    /// <summary>
+    /// Holds the plain message so the price suffix can be taken off again.
+    /// </summary>
+    private string originalText;
+
+    public void Setup(string message, string characterName)
+    {
+        originalText = message;
+        text.text = message;
+
+        if (nameText)
+        {
+            nameText.text = characterName;
+        }
+    }
+
+    /// <summary>
+    /// The stars argument does not appear in the output.
+    /// </summary>
+    public void UpdatePriceDisplay(int price, int mana, int stars)
+    {
+        string priceText = string.Format("{0} ({1}$ + {2}(<>))", originalText, price, mana);
+        text.text = priceText;
+    }
+
+    public void ResetPriceDisplay()
+    {
+        text.text = originalText;
+    }
+}

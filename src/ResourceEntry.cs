@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+    public class ResourceEntry
+    {
+        public Resource resource;
+        /// <summary>
+        /// Amount of this resource.
+        /// </summary>
+        public int count;
+    }
