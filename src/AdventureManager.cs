@@ -348,8 +348,7 @@ public class AdventureManager : MonoBehaviour, IDialogueFlow
         SetEventAppearance(gameEvent.EventSpriteSet);
         SubscribeToDialogue();
         DialogueStartOptions options = DialogueStartOptions.Named(
-            string.Empty,
-            resolveStartCharacterFromActiveNpc: false);
+            string.Empty);
         options.DialogueFlow = this;
         dialogueRuntime.StartDialog(gameEvent.DialogueFrame, options);
         RefreshActiveEventAppearance();
@@ -431,8 +430,7 @@ public class AdventureManager : MonoBehaviour, IDialogueFlow
         SetEventAppearance(betweenEventsEvent.EventSpriteSet);
         SubscribeToDialogue();
         DialogueStartOptions options = DialogueStartOptions.Named(
-            string.Empty,
-            resolveStartCharacterFromActiveNpc: false);
+            string.Empty);
         options.DialogueFlow = this;
         dialogueRuntime.StartDialog(betweenEventsEvent.DialogueFrame, options);
     }
@@ -465,8 +463,7 @@ public class AdventureManager : MonoBehaviour, IDialogueFlow
         SetEventAppearance(dayExhaustedEvent.EventSpriteSet);
         SubscribeToDialogue();
         DialogueStartOptions options = DialogueStartOptions.Named(
-            string.Empty,
-            resolveStartCharacterFromActiveNpc: false);
+            string.Empty);
         options.DialogueFlow = this;
         dialogueRuntime.StartDialog(dayExhaustedEvent.DialogueFrame, options);
     }
@@ -485,8 +482,7 @@ public class AdventureManager : MonoBehaviour, IDialogueFlow
         SetEventAppearance(repeatEntrySameDayEvent.EventSpriteSet);
         SubscribeToDialogue();
         DialogueStartOptions options = DialogueStartOptions.Named(
-            string.Empty,
-            resolveStartCharacterFromActiveNpc: false);
+            string.Empty);
         options.DialogueFlow = this;
         dialogueRuntime.StartDialog(repeatEntrySameDayEvent.DialogueFrame, options);
     }
@@ -920,7 +916,7 @@ public class AdventureManager : MonoBehaviour, IDialogueFlow
         if (scroll == null)
         {
             scroll = scrollObject.AddComponent<WorldScroll2D>();
-            scroll.Init(scrollData, isRejected: false);
+            scroll.Init(scrollData, startDragging: false);
         }
 
         // Registering the item and refreshing the buttons lets counter-item buttons become usable.

@@ -1,20 +1,6 @@
 using UnityEngine;
 
 /// <summary>
-/// The order of the values sets their serialized integers, so reordering changes existing assets.
-/// </summary>
-public enum ElementType
-{
-    Fire,
-    Water,
-    Light,
-    Air,
-    Earth,
-    Nature,
-    Neutral
-}
-
-/// <summary>
 /// Shared name and sprite for symbol assets.
 /// </summary>
 public abstract class BaseSymbol : ScriptableObject

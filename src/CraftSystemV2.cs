@@ -50,6 +50,7 @@ public class CraftSystemV2 : MonoBehaviour, ICraftWorkbench
     [SerializeField]
     [Tooltip("Ваша панель с CraftScrollRewardPanel. Можно повесить на resultPanel и настроить дочерние Icon/Title/Description/ClaimButton.")]
     private CraftScrollRewardPanel scrollRewardPanel;
+    [SerializeField] private GuidebookCraftUnlockConfig guidebookCraftUnlock;
 
     [Header("Последовательный крафт")]
     [SerializeField]
@@ -489,9 +490,9 @@ public class CraftSystemV2 : MonoBehaviour, ICraftWorkbench
             return;
         }
 
-        // Drawing phase with frozen session input (e.g. after running out of ink) means the button
-        // resumes input instead of finishing.
-        if (ShouldResumeDrawing())
+        // Drawing phase with frozen session input resumes once there is ink again; with the stock
+        // empty (ink ran out) the button finishes with what is painted.
+        if (ShouldResumeDrawing() && inventory.GetInkCount(currentInk) > 0)
         {
             ResumeDrawing();
             return;
@@ -1136,6 +1137,7 @@ public class CraftSystemV2 : MonoBehaviour, ICraftWorkbench
             pendingRewardScroll = null;
             AcquisitionNotificationCanvas.NotifyScroll(rewardScroll);
             inventory.AddScroll(rewardScroll);
+            guidebookCraftUnlock?.EvaluateAndUnlock(rewardScroll, currentSigilSymbol, currentInk, Guidebook.Instance);
         }
 
         HideResultOverlay();
@@ -1531,7 +1533,7 @@ public class CraftSystemV2 : MonoBehaviour, ICraftWorkbench
             ink.GetHoverTitle(),
             ink.GetHoverDescription(),
             hoverDescriptionPanelTemplate,
-            blockClicks: false);
+            dragScrollToWorldOnClick: false);
     }
 
     private void ConfigureSigilButtonHover(GameObject buttonRoot, SigilSymbol symbol)
@@ -1547,7 +1549,7 @@ public class CraftSystemV2 : MonoBehaviour, ICraftWorkbench
             symbol.GetCraftTooltipTitle(),
             string.Empty,
             hoverDescriptionPanelTemplate,
-            blockClicks: false);
+            dragScrollToWorldOnClick: false);
     }
 
     private static TMP_Text GetInkCountLabel(Transform buttonRoot)

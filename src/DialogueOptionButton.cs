@@ -1,4 +1,3 @@
-using DijkstrasDreams.Dialogues.Dto;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -488,6 +488,7 @@ public class Guidebook : MonoBehaviour
 
             entryToUpdate.IsUnlocked = true;
             SaveData();
+            AcquisitionNotificationCanvas.NotifyGuidebookEntry(entryToUpdate);
 
             if (GuidebookWindow != null && GuidebookWindow.activeSelf)
             {

@@ -2,12 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum SigilInkRequirementMode
-{
-    Any,
-    Selected
-}
-
 [CreateAssetMenu(fileName = "New Sigil Symbol", menuName = "Craft/Sigil Symbol")]
 public class SigilSymbol : BaseSymbol
 {
