@@ -12,6 +12,10 @@ public class SigilDrawingSession : MonoBehaviour
     [Tooltip("Сторона текстуры рисования (в пикселях).")]
     private int textureSize = 512;
 
+    [SerializeField, Min(0f)]
+    [Tooltip("Как часто (сек) пересчитывать точность во время рисования.")]
+    private float liveEvaluationInterval = 0.25f;
+
     private UIDrawingCanvas canvas;
     private SigilDrawingAccuracyEvaluator evaluator;
     private RawImage drawingImage;
@@ -19,6 +23,7 @@ public class SigilDrawingSession : MonoBehaviour
     private SigilStarRatingTable starRating = new SigilStarRatingTable();
     private float pulledDistance;
     private int evaluatedRevision = -1;
+    private float nextEvaluationTime;
 
     /// <summary>Input is taken while the canvas component is enabled.</summary>
     public bool IsDrawingActive => canvas != null && canvas.enabled;
@@ -147,16 +152,18 @@ public class SigilDrawingSession : MonoBehaviour
     }
 
     /// <summary>
-    /// Re-grades only when the canvas has uploaded new strokes, since each grade scans every pixel.
+    /// Re-grades new strokes at most once per interval, since each grade scans every pixel; the
+    /// last strokes are graded once the interval has passed.
     /// </summary>
     private void Update()
     {
-        if (canvas == null || canvas.AppliedRevision == evaluatedRevision)
+        if (canvas == null || canvas.AppliedRevision == evaluatedRevision || Time.unscaledTime < nextEvaluationTime)
         {
             return;
         }
 
         evaluatedRevision = canvas.AppliedRevision;
+        nextEvaluationTime = Time.unscaledTime + liveEvaluationInterval;
         evaluator.EvaluateNow();
     }
 

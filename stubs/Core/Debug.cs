@@ -64,6 +64,7 @@ namespace UnityEngine
         {
             deltaTime = unscaledDeltaTime = time = unscaledTime = 0f;
             timeScale = 1f;
+            fixedDeltaTime = 0.02f;
             frameCount = 0;
         }
     }

@@ -51,6 +51,7 @@ namespace UnityEngine
             Input.ResetMouse();
             PlayerPrefs.ResetCache();
             Random.InitState(12345);
+            Physics2D.gravity = Vector2.zero;
             RenderTexture.active = null;
             OnReset?.Invoke();
         }
