@@ -250,6 +250,9 @@ public class CraftDrawingTutorialBridge : MonoBehaviour
 
         if (pressFinishStepIndex >= 0)
             tutorial.MarkStepCompleted(pressFinishStepIndex);
+        // The drawing step is left by a jump, never by Next, so it is marked done here as well;
+        // otherwise a later auto start would resume at it.
+        tutorial.MarkStepCompleted(drawOnlyStepIndex);
 
         int nextStep = ResolveAfterDrawStepIndex();
         pendingAfterDrawStepIndex = nextStep;
@@ -302,13 +305,22 @@ public class CraftDrawingTutorialBridge : MonoBehaviour
         craft?.SetTutorialCraftMode(false);
         SetRestartVisible(false);
 
-        // Marks the after-draw step done only if it is still on screen, so Next below does not
-        // skip marking a different step.
+        // Marks the after-draw step done only if it is still on screen, so the step shown below
+        // does not skip marking a different step.
         if (pendingAfterDrawStepIndex >= 0 && tutorial.CurrentStepIndex == pendingAfterDrawStepIndex)
             tutorial.MarkStepCompleted(pendingAfterDrawStepIndex);
 
         pendingAfterDrawStepIndex = -1;
-        tutorial.Next();
+        if (!tutorial.IsPlaying)
+            return;
+
+        // Next() from the success step would show the failure step after it: a pass goes on past
+        // both after-draw steps (the unshown failure step counts as done), while a failure that has
+        // its own step goes back to the drawing step to try again.
+        bool retry = !passed && afterDrawFailureStepIndex >= 0;
+        if (!retry)
+            tutorial.MarkStepCompleted(afterDrawFailureStepIndex);
+        tutorial.ShowStep(retry ? drawOnlyStepIndex : Mathf.Max(afterDrawSuccessStepIndex, afterDrawFailureStepIndex) + 1);
     }
 
     private void StopAfterDrawCoroutine()
