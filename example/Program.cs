@@ -1,8 +1,7 @@
 // The start: does Unity's part for the game's shop scene. It builds the scene of day one in code
 // with the stand-in's host API (objects, components, inspector fields, a few plain sample assets,
 // the buttons' listeners), loads it, runs frames and prints what the player sees whenever it
-// changes. A short scripted player sells a scroll, sees the visitors off, visits the workbench and
-// sleeps into day two; then the program ends.
+// changes; then the program ends.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -185,22 +184,6 @@ static class Program
         EngineHost.LoadScene();
         Run(1f);
 
-        // The player: drags the scroll from the inventory onto the counter and sells it, answers
-        // every visitor with the first option, uses the workbench, sleeps and goes back to the shop.
-        EngineHost.MoveMouse(Center(contents[0].GetComponentInChildren<DiscardedObject>()));
-        EngineHost.PressMouse();
-        Run(0.1f);
-        EngineHost.MoveMouse(Camera.main.WorldToScreenPoint(counter.transform.position));
-        Run(0.1f);
-        EngineHost.ReleaseMouse();
-        Run(0.5f);
-        for (int i = 0; i < 10 && CustomerManager.Instance.CurrentCustomer != null; i++)
-            Click(dialogues[0].options.GetChild(0));
-        Click(toCraftRoom.transform, 1.5f);
-        ClickWorld(bench);
-        Click(craftWindow.transform.Find("ExitButton"));
-        ClickWorld(bed, 3.5f);
-        Click(toSaleRoom.transform, 1.5f);
         EngineHost.Quit();
         Directory.Delete(saves, true);
         return EngineHost.Exceptions.Count == 0 ? 0 : 1;
@@ -233,28 +216,6 @@ static class Program
                     Console.WriteLine($"  notice: {card.Find("Title").GetComponent<TMP_Text>().text}"
                         + $" {card.Find("Amount").GetComponent<TMP_Text>().text}");
         }
-    }
-
-    static void Click(Transform target, float seconds = 0.5f)
-    {
-        EngineHost.ClickUI(Center(target));
-        Run(seconds);
-    }
-
-    static void ClickWorld(GameObject target, float seconds = 0.5f)
-    {
-        EngineHost.MoveMouse(Camera.main.WorldToScreenPoint(target.transform.position));
-        EngineHost.PressMouse();
-        EngineHost.Frame();
-        EngineHost.ReleaseMouse();
-        Run(seconds);
-    }
-
-    static Vector2 Center(Component target)
-    {
-        var corners = new Vector3[4];
-        ((RectTransform)target.transform).GetWorldCorners(corners);
-        return (corners[0] + corners[2]) * 0.5f;
     }
 
     static T Asset<T>() where T : ScriptableObject => ScriptableObject.CreateInstance<T>();
