@@ -27,16 +27,8 @@ public class CraftDrawingTests
         public int InkLeft => Inventory.GetInkCount(Ink);
     }
 
-    static RectTransform Ui(string name, Transform parent, float x, float y, float w, float h, params Type[] components)
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        foreach (Type t in components) go.AddComponent(t);
-        var rect = (RectTransform)go.transform;
-        rect.SetParent(parent, false);
-        rect.anchoredPosition = new Vector2(x, y);
-        rect.sizeDelta = new Vector2(w, h);
-        return rect;
-    }
+    static RectTransform Ui(string name, Transform parent, float x, float y, float w, float h, params Type[] components) =>
+        SceneKit.Ui(name, parent, new Vector2(x, y), new Vector2(w, h), components);
 
     static Sprite RingSprite()
     {

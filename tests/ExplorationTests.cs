@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static SceneKit;
 
 public class ExplorationTests
 {
@@ -50,17 +51,6 @@ public class ExplorationTests
         Asset<AdventureEventGenerationConfig>("Generation").SetField("baseRandomEventsPerDay", randomPerDay)
             .SetField("randomEventSet", Asset<RandomEventSet>("Pool").SetField("chains", random.ToList()))
             .SetField("scheduledStoryEventChains", story.ToList());
-
-    static RectTransform Ui(string name, Transform parent, Vector2 position, Vector2 size, params Type[] components)
-    {
-        var rect = (RectTransform)new GameObject(name, typeof(RectTransform)).transform;
-        rect.SetParent(parent, false);
-        rect.anchoredPosition = position;
-        rect.sizeDelta = size;
-        foreach (Type type in components)
-            rect.gameObject.AddComponent(type);
-        return rect;
-    }
 
     // The shop's day cycle (no visitors, so the bed always works), money 100 and reputation as
     // given, the camera in the forest, and the exploration window: dialogue panel with its option

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static SceneKit;
 
 public class TutorialTests
 {
@@ -19,17 +20,6 @@ public class TutorialTests
         string dir = Path.Combine(Path.GetTempPath(), "tutorial-tests-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
-    }
-
-    static RectTransform Ui(string name, Transform parent, Vector2 position, Vector2 size, params Type[] components)
-    {
-        var rect = (RectTransform)new GameObject(name, typeof(RectTransform)).transform;
-        rect.SetParent(parent, false);
-        rect.anchoredPosition = position;
-        rect.sizeDelta = size;
-        foreach (Type type in components)
-            rect.gameObject.AddComponent(type);
-        return rect;
     }
 
     static RectTransform Stretch(RectTransform rect)
