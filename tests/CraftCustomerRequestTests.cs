@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using static SceneKit;
+
+/// <summary>Job 7: the craft window's request button tells the current visitor's line.</summary>
+public class CraftCustomerRequestTests
+{
+    static readonly Vector2 RequestButton = new Vector2(1810f, 970f);
+
+    static DialogueButton Option(string text, Frame next) =>
+        ScriptableObject.CreateInstance<DialogueButton>().SetField("text", text).SetField("nextFrame", next);
+
+    static DialogueFrame Line(string text, params DialogueButton[] options) =>
+        ScriptableObject.CreateInstance<DialogueFrame>().SetField("text", text)
+            .SetField("dialogueButtons", new List<DialogueButton>(options));
+
+    static void ClickOption(Transform options)
+    {
+        var corners = new Vector3[4];
+        ((RectTransform)options.GetChild(0)).GetWorldCorners(corners);
+        Assert.True(EngineHost.ClickUI((corners[0] + corners[2]) * 0.5f));
+        EngineHost.Frame();
+    }
+
+    [Fact]
+    public void Job7_RequestButtonShowsTheVisitorsCurrentLineAndNameThenNoVisitor()
+    {
+        EngineHost.Reset();
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH",
+            Path.Combine(Path.GetTempPath(), "CraftCustomerRequestTests", Guid.NewGuid().ToString("N")));
+        var anna = ScriptableObject.CreateInstance<StoryCustomer>().SetField("customerName", "Anna")
+            .SetField("dialogueFrame", Line("Hello!", Option("Go on", Line("A fire scroll, please.", Option("Bye", null)))));
+        var config = ScriptableObject.CreateInstance<ShopVisitorGenerationConfig>()
+            .SetField("scheduledStoryCustomers", new List<ScheduledStoryCustomerEntry> { new ScheduledStoryCustomerEntry { Customer = anna } })
+            .SetField("questOnlyDayIndices", new List<int> { 0 });
+
+        new GameObject("EventSystem", typeof(EventSystem));
+        new GameObject("Level").AddComponent<LevelController>().SetField("sleepPanel", new GameObject("Sleep"))
+            .PhysicalObjects = new List<GameObject>();
+        var camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraMover));
+        var spots = new List<CameraSceneSpot>();
+        foreach (CameraSceneId id in new[] { CameraSceneId.SaleRoom, CameraSceneId.CraftRoom, CameraSceneId.Craft, CameraSceneId.Guidebook })
+        {
+            var spot = new GameObject(id.ToString());
+            spots.Add(spot.AddComponent<CameraSceneSpot>().SetField("sceneId", id).SetField("entryPoint", spot));
+        }
+        new GameObject("Scenes").AddComponent<CameraSceneController>().SetField("spots", spots)
+            .SetField("cameraScript", camera.GetComponent<CameraMover>());
+        new GameObject("Guidebook").AddComponent<Guidebook>().SetField("entries", new List<EntryDefinition>())
+            .SetField("GuidebookWindow", new GameObject("GuidebookWindow"));
+        var inventory = new GameObject("Inventory").AddComponent<Inventory>().SetField("inventoryWindows", new List<InventoryWindow>());
+
+        // The visitor's dialogue panel in the sale room.
+        Transform canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
+        GameObject panel = Ui("Dialogue", canvas, new Vector2(0f, -300f), new Vector2(1000f, 400f)).gameObject;
+        TMP_Text line = Ui("Line", panel.transform, new Vector2(0f, 150f), new Vector2(900f, 60f), typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+        panel.AddComponent<DialoguePanelUI>().SetField("text", line)
+            .SetField("nameText", Ui("Name", panel.transform, new Vector2(0f, 190f), new Vector2(400f, 40f), typeof(TextMeshProUGUI)).GetComponent<TMP_Text>());
+        RectTransform options = Ui("Options", panel.transform, Vector2.zero, new Vector2(900f, 200f));
+        GameObject prefab = EngineHost.NewPrefab("Option", typeof(RectTransform), typeof(Image), typeof(Button), typeof(DialogueOptionButton));
+        ((RectTransform)prefab.transform).sizeDelta = new Vector2(300f, 60f);
+        TMP_Text label = Ui("Label", prefab.transform, Vector2.zero, new Vector2(300f, 60f), typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+        label.raycastTarget = false;
+        prefab.GetComponent<DialogueOptionButton>().SetField("icon", prefab.GetComponent<Image>())
+            .SetField("text", label).SetField("button", prefab.GetComponent<Button>());
+        var host = new GameObject("Host").AddComponent<DialoguePanelHost>().SetField("panelRoot", panel)
+            .SetField("optionsContainer", options).SetField("optionButtonPrefab", prefab);
+        var runtime = new GameObject("Runtime").AddComponent<DialogueWindowRuntime>().SetField("defaultHost", host);
+        var dialogue = new GameObject("Customer Dialogue").AddComponent<CustomerDialogueManager>().SetField("dialogueRuntime", runtime);
+        new GameObject("Customers").AddComponent<CustomerManager>().SetField("visitorGeneration", config)
+            .SetField("spritesRender", new CharacterSpritesRender()).SetField("customerDialogueManager", dialogue);
+
+        // The craft window with the request button and the request panel.
+        RectTransform window = Ui("CraftWindow", canvas, Vector2.zero, new Vector2(1920f, 1080f));
+        RectTransform button = Ui("RequestButton", window, RequestButton - new Vector2(960f, 540f), new Vector2(100f, 100f), typeof(Image), typeof(Button));
+        RectTransform request = Ui("RequestPanel", window, new Vector2(0f, 300f), new Vector2(800f, 200f), typeof(Image));
+        TMP_Text requestText = Ui("Text", request, Vector2.zero, new Vector2(700f, 100f), typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+        TMP_Text nameText = Ui("Name", request, new Vector2(0f, 80f), new Vector2(700f, 40f), typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+        var requestPanel = request.gameObject.AddComponent<CraftCustomerRequestPanel>()
+            .SetField("requestText", requestText).SetField("customerNameText", nameText);
+        var craft = new GameObject("Craft").AddComponent<CraftSystemV2>().SetField("inventory", inventory)
+            .SetField("craftWindow", window.gameObject).SetField("customerRequestButton", button.GetComponent<Button>())
+            .SetField("customerRequestPanel", requestPanel);
+        craft.gameObject.AddComponent<CraftWorkbenchHost>();
+
+        EngineHost.LoadScene();
+        EngineHost.Frame();
+        Assert.Equal("Hello!", line.text);
+        ClickOption(options);
+        Assert.Equal("A fire scroll, please.", line.text);
+
+        LevelController.Instance.StartCraft();
+        Assert.Equal(CameraSceneId.Craft, CameraSceneController.Instance.ActiveScene);
+        Assert.False(requestPanel.IsVisible);
+        Assert.True(EngineHost.ClickUI(RequestButton));
+        Assert.True(requestPanel.IsVisible);
+        Assert.Equal("A fire scroll, please.", requestText.text);
+        Assert.Equal("Anna", nameText.text);
+
+        // Back at the counter the visitor says goodbye and leaves; the request then tells no one is there.
+        Assert.True(LevelController.Instance.TryLeaveWorkbench());
+        CameraSceneController.Instance.TeleportCameraToScene(CameraSceneId.SaleRoom);
+        ClickOption(options);
+        EngineHost.Frames(3);
+        Assert.Null(CustomerManager.Instance.CurrentCustomer);
+        LevelController.Instance.StartCraft();
+        Assert.True(EngineHost.ClickUI(RequestButton));
+        Assert.Equal("Сейчас нет покупателя.", requestText.text);
+        Assert.Equal(string.Empty, nameText.text);
+        Assert.Empty(EngineHost.Exceptions);
+    }
+}
