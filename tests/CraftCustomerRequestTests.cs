@@ -58,20 +58,7 @@ public class CraftCustomerRequestTests
 
         // The visitor's dialogue panel in the sale room.
         Transform canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
-        GameObject panel = Ui("Dialogue", canvas, new Vector2(0f, -300f), new Vector2(1000f, 400f)).gameObject;
-        TMP_Text line = Ui("Line", panel.transform, new Vector2(0f, 150f), new Vector2(900f, 60f), typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
-        panel.AddComponent<DialoguePanelUI>().SetField("text", line)
-            .SetField("nameText", Ui("Name", panel.transform, new Vector2(0f, 190f), new Vector2(400f, 40f), typeof(TextMeshProUGUI)).GetComponent<TMP_Text>());
-        RectTransform options = Ui("Options", panel.transform, Vector2.zero, new Vector2(900f, 200f));
-        GameObject prefab = EngineHost.NewPrefab("Option", typeof(RectTransform), typeof(Image), typeof(Button), typeof(DialogueOptionButton));
-        ((RectTransform)prefab.transform).sizeDelta = new Vector2(300f, 60f);
-        TMP_Text label = Ui("Label", prefab.transform, Vector2.zero, new Vector2(300f, 60f), typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
-        label.raycastTarget = false;
-        prefab.GetComponent<DialogueOptionButton>().SetField("icon", prefab.GetComponent<Image>())
-            .SetField("text", label).SetField("button", prefab.GetComponent<Button>());
-        var host = new GameObject("Host").AddComponent<DialoguePanelHost>().SetField("panelRoot", panel)
-            .SetField("optionsContainer", options).SetField("optionButtonPrefab", prefab);
-        var runtime = new GameObject("Runtime").AddComponent<DialogueWindowRuntime>().SetField("defaultHost", host);
+        DialogueWindowRuntime runtime = DialogueWindow(canvas, out GameObject panel, out TMP_Text line, out RectTransform options);
         var dialogue = new GameObject("Customer Dialogue").AddComponent<CustomerDialogueManager>().SetField("dialogueRuntime", runtime);
         new GameObject("Customers").AddComponent<CustomerManager>().SetField("visitorGeneration", config)
             .SetField("spritesRender", new CharacterSpritesRender()).SetField("customerDialogueManager", dialogue);

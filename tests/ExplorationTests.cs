@@ -17,7 +17,7 @@ public class ExplorationTests
         public AdventureManager Adventure;
         public GameObject Panel;
         public TMP_Text Line, Money, Reputation, Day;
-        public Transform Options;
+        public RectTransform Options;
         public SpriteRenderer[] Layers;
         public GameObject LayeredRoot;
         public Image Single;
@@ -77,21 +77,7 @@ public class ExplorationTests
             .SetField("cameraScript", camera.GetComponent<CameraMover>()).SetField("initialScene", CameraSceneId.ForestInside);
 
         Transform canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
-        f.Panel = Ui("DialoguePanel", canvas, new Vector2(0f, -200f), new Vector2(1200f, 600f), typeof(Image), typeof(DialoguePanelUI)).gameObject;
-        f.Line = Ui("Line", f.Panel.transform, new Vector2(0f, 200f), new Vector2(1000f, 100f), typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
-        f.Panel.GetComponent<DialoguePanelUI>().SetField("text", f.Line)
-            .SetField("nameText", Ui("Name", f.Panel.transform, new Vector2(0f, 270f), new Vector2(400f, 40f), typeof(TextMeshProUGUI)).GetComponent<TMP_Text>());
-        f.Options = Ui("Options", f.Panel.transform, Vector2.zero, new Vector2(1000f, 300f));
-        GameObject prefab = EngineHost.NewPrefab("Option", typeof(RectTransform), typeof(Image), typeof(Button), typeof(DialogueOptionButton));
-        ((RectTransform)prefab.transform).sizeDelta = new Vector2(400f, 80f);
-        var label = new GameObject("Label", typeof(RectTransform), typeof(TextMeshProUGUI));
-        label.transform.SetParent(prefab.transform, false);
-        label.GetComponent<TMP_Text>().raycastTarget = false;
-        prefab.GetComponent<DialogueOptionButton>().SetField("icon", prefab.GetComponent<Image>())
-            .SetField("text", label.GetComponent<TMP_Text>()).SetField("button", prefab.GetComponent<Button>());
-        var host = new GameObject("Host").AddComponent<DialoguePanelHost>().SetField("panelRoot", f.Panel)
-            .SetField("optionsContainer", f.Options).SetField("optionButtonPrefab", prefab);
-        var runtime = new GameObject("Dialogue").AddComponent<DialogueWindowRuntime>().SetField("defaultHost", host);
+        DialogueWindowRuntime runtime = DialogueWindow(canvas, out f.Panel, out f.Line, out f.Options);
 
         f.Money = Ui("Money", canvas, new Vector2(-700f, 500f), new Vector2(300f, 40f), typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
         f.Reputation = Ui("Reputation", canvas, new Vector2(-400f, 500f), new Vector2(300f, 40f), typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();

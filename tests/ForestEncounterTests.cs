@@ -81,20 +81,7 @@ public class ForestEncounterTests
             .SetField("inventoryWindows", new List<InventoryWindow> { new InventoryWindow() }).SetField("defaultScrollPrefab", slot);
 
         Transform canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
-        GameObject panel = Ui("DialoguePanel", canvas, new Vector2(0f, -200f), new Vector2(1200f, 600f), typeof(Image), typeof(DialoguePanelUI)).gameObject;
-        TMP_Text line = Ui("Line", panel.transform, new Vector2(0f, 200f), new Vector2(1000f, 100f), typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
-        panel.GetComponent<DialoguePanelUI>().SetField("text", line)
-            .SetField("nameText", Ui("Name", panel.transform, new Vector2(0f, 270f), new Vector2(400f, 40f), typeof(TextMeshProUGUI)).GetComponent<TMP_Text>());
-        RectTransform options = Ui("Options", panel.transform, Vector2.zero, new Vector2(1000f, 300f));
-        GameObject option = EngineHost.NewPrefab("Option", typeof(RectTransform), typeof(Image), typeof(Button), typeof(DialogueOptionButton));
-        ((RectTransform)option.transform).sizeDelta = new Vector2(400f, 80f);
-        TMP_Text label = Ui("Label", option.transform, Vector2.zero, new Vector2(400f, 80f), typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
-        label.raycastTarget = false;
-        option.GetComponent<DialogueOptionButton>().SetField("icon", option.GetComponent<Image>())
-            .SetField("text", label).SetField("button", option.GetComponent<Button>());
-        var host = new GameObject("Host").AddComponent<DialoguePanelHost>().SetField("panelRoot", panel)
-            .SetField("optionsContainer", options).SetField("optionButtonPrefab", option);
-        var runtime = new GameObject("Dialogue").AddComponent<DialogueWindowRuntime>().SetField("defaultHost", host);
+        DialogueWindowRuntime runtime = DialogueWindow(canvas, out GameObject panel, out TMP_Text line, out RectTransform options);
 
         // The encounter panel (hidden in the scene): its inventory on the left, drop zone and escape on the right.
         RectTransform encounterPanel = Ui("EncounterPanel", canvas, Vector2.zero, new Vector2(1920f, 1080f));
