@@ -11,7 +11,7 @@ public static class ShopSaleEconomy
     /// <summary>
     /// A refusal costs this percentage of the current reputation.
     /// </summary>
-    public const int RefuseLossPercent = 5;
+    private const int RefuseLossPercent = 5;
 
     /// <summary>
     /// Sell option's ReputationChange plus the scroll's stars. For example, ReputationChange 2 and

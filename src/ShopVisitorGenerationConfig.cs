@@ -23,7 +23,6 @@ public class ShopVisitorGenerationConfig : ScriptableObject
     private int baseRandomVisitors = 2;
 
     [Tooltip("Каждые столько очков репутации дают доп. посетителей.")]
-    [Min(1)]
     [SerializeField]
     private int reputationBracketSize = 100;
 

@@ -8,28 +8,19 @@ using UnityEngine.UI;
 using Xunit;
 using static SceneKit;
 
-/// <summary>Job 7: the craft window's request button tells the current visitor's line.</summary>
+/// <summary>The craft window's request button tells the current visitor's line.</summary>
 public class CraftCustomerRequestTests
 {
     static readonly Vector2 RequestButton = new Vector2(1810f, 970f);
 
-    static DialogueButton Option(string text, Frame next) =>
-        ScriptableObject.CreateInstance<DialogueButton>().SetField("text", text).SetField("nextFrame", next);
-
-    static DialogueFrame Line(string text, params DialogueButton[] options) =>
-        ScriptableObject.CreateInstance<DialogueFrame>().SetField("text", text)
-            .SetField("dialogueButtons", new List<DialogueButton>(options));
-
     static void ClickOption(Transform options)
     {
-        var corners = new Vector3[4];
-        ((RectTransform)options.GetChild(0)).GetWorldCorners(corners);
-        Assert.True(EngineHost.ClickUI((corners[0] + corners[2]) * 0.5f));
+        Assert.True(EngineHost.ClickUI(Center(options.GetChild(0))));
         EngineHost.Frame();
     }
 
     [Fact]
-    public void Job7_RequestButtonShowsTheVisitorsCurrentLineAndNameThenNoVisitor()
+    public void RequestButtonShowsTheVisitorsCurrentLineAndNameThenNoVisitor()
     {
         EngineHost.Reset();
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH",

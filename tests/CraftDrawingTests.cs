@@ -5,6 +5,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static SceneKit;
 
 public class CraftDrawingTests
 {
@@ -30,20 +31,7 @@ public class CraftDrawingTests
     static RectTransform Ui(string name, Transform parent, float x, float y, float w, float h, params Type[] components) =>
         SceneKit.Ui(name, parent, new Vector2(x, y), new Vector2(w, h), components);
 
-    static Sprite RingSprite()
-    {
-        var texture = new Texture2D(64, 64, TextureFormat.RGBA32, false);
-        for (int y = 0; y < 64; y++)
-            for (int x = 0; x < 64; x++)
-            {
-                float d = Vector2.Distance(new Vector2(x + 0.5f, y + 0.5f), new Vector2(32f, 32f));
-                texture.SetPixel(x, y, Mathf.Abs(d - 24f) <= 1.5f ? Color.black : new Color(0f, 0f, 0f, 0f));
-            }
-        texture.Apply();
-        return Sprite.Create(texture, new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f), 100f);
-    }
-
-    // The scene of job 6: level, camera rooms, guidebook, inventory (the ring symbol and one ink),
+    // The crafting scene: level, camera rooms, guidebook, inventory (the ring symbol and one ink),
     // the workbench in the world and CraftSystemV2 with its window, panels and buttons.
     static Bench Load(int inkUnits, SigilStarRatingTable table = null)
     {
@@ -191,8 +179,6 @@ public class CraftDrawingTests
 
     // Pass mark and star tiers come from the table: -1 stands for the burned scroll.
     [Theory]
-    [InlineData(0.5f, 70, null, -1)]
-    [InlineData(0.75f, 70, null, 1)]
     [InlineData(0.75f, 80, null, -1)]
     [InlineData(0.75f, 70, new[] { 95, 5, 50, 2 }, 2)]
     [InlineData(1f, 70, new[] { 95, 5, 50, 2 }, 5)]

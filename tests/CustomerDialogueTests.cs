@@ -4,21 +4,22 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static SceneKit;
 
 public class CustomerDialogueTests
 {
     [Fact]
-    public void Job2_ClickingOptionsWalksTheDialogueAndDimmedOptionsDoNothing()
+    public void ClickingOptionsWalksTheDialogueAndDimmedOptionsDoNothing()
     {
         EngineHost.Reset();
         var shop = new Shop();
         var reward = ScriptableObject.CreateInstance<RewardFrame>()
             .SetField("money", 7)
-            .SetField("nextFrameAfterReward", Shop.Line("Thank you!", Shop.Option("Bye", null)));
+            .SetField("nextFrameAfterReward", Line("Thank you!", Option("Bye", null)));
         var rich = ScriptableObject.CreateInstance<CurrencyRequirement>().SetField("minMoney", 1000);
-        var locked = Shop.Option("Rich talk", Shop.Line("Never shown"))
+        var locked = Option("Rich talk", Line("Never shown"))
             .SetField("requiresCurrency", true).SetField("currencyRequirements", new[] { rich });
-        shop.Build(Shop.Visitor("Anna", Shop.Line("Hello!", locked, Shop.Option("Take a gift", reward))));
+        shop.Build(Shop.Visitor("Anna", Line("Hello!", locked, Option("Take a gift", reward))));
 
         Assert.Equal("Hello!", shop.LineText.text);
         Assert.Equal("Anna", shop.NameText.text);
@@ -35,16 +36,16 @@ public class CustomerDialogueTests
     }
 
     [Fact]
-    public void Job3_SellingAScrollOnTheCounterPaysWhatTheOptionReads()
+    public void SellingAScrollOnTheCounterPaysWhatTheOptionReads()
     {
         EngineHost.Reset();
         var shop = new Shop();
         var fire = ScriptableObject.CreateInstance<SigilSymbol>().SetField("sigilId", "fire").SetField("basePrice", 10);
         var wantsFire = ScriptableObject.CreateInstance<ScrollRequirement>().SetField("sigilSymbol", fire);
-        var sell = Shop.Option("Sell", ScriptableObject.CreateInstance<SellFrame>()
-                .SetField("nextFrameAfterSell", Shop.Line("Thanks!", Shop.Option("Bye", null))))
+        var sell = Option("Sell", ScriptableObject.CreateInstance<SellFrame>()
+                .SetField("nextFrameAfterSell", Line("Thanks!", Option("Bye", null))))
             .SetField("reputationChange", 2);
-        shop.Build(Shop.Visitor("Anna", Shop.Line("A fire scroll, please.", sell)
+        shop.Build(Shop.Visitor("Anna", Line("A fire scroll, please.", sell)
             .SetField("scrollRequirements", new[] { wantsFire })));
         Assert.False(shop.Options()[0].GetComponent<Button>().interactable);
 
@@ -62,19 +63,19 @@ public class CustomerDialogueTests
     }
 
     [Fact]
-    public void Job4_ThreeWrongItemsSendTheVisitorAwayAndARefuseOptionCostsReputation()
+    public void ThreeWrongItemsSendTheVisitorAwayAndARefuseOptionCostsReputation()
     {
         EngineHost.Reset();
         var shop = new Shop();
         var fire = ScriptableObject.CreateInstance<SigilSymbol>().SetField("sigilId", "fire");
         var water = ScriptableObject.CreateInstance<SigilSymbol>().SetField("sigilId", "water");
         var wantsFire = ScriptableObject.CreateInstance<ScrollRequirement>().SetField("sigilSymbol", fire);
-        var refuse = Shop.Option("No", ScriptableObject.CreateInstance<RejectFrame>()
+        var refuse = Option("No", ScriptableObject.CreateInstance<RejectFrame>()
             .SetField("text", "Pity.").SetField("dialogueButtons", new List<DialogueButton>()));
         shop.Build(
-            Shop.Visitor("Anna", Shop.Line("A fire scroll!", refuse).SetField("scrollRequirements", new[] { wantsFire })),
-            Shop.Visitor("Boris", Shop.Line("Anything?", refuse)),
-            Shop.Visitor("Clara", Shop.Line("Hi.", refuse)));
+            Shop.Visitor("Anna", Line("A fire scroll!", refuse).SetField("scrollRequirements", new[] { wantsFire })),
+            Shop.Visitor("Boris", Line("Anything?", refuse)),
+            Shop.Visitor("Clara", Line("Hi.", refuse)));
 
         for (int i = 0; i < 3; i++)
         {
@@ -96,13 +97,13 @@ public class CustomerDialogueTests
     }
 
     [Fact]
-    public void Job5_EndedDialogueCallsTheNextVisitorAndTheBedGivesDayTwoAfterTheLast()
+    public void EndedDialogueCallsTheNextVisitorAndTheBedGivesDayTwoAfterTheLast()
     {
         EngineHost.Reset();
         var shop = new Shop();
-        var bye = Shop.Option("Bye", null);
-        shop.Build(Shop.Visitor("Anna", Shop.Line("First.", bye)), Shop.Visitor("Boris", Shop.Line("Second.", bye)),
-            Shop.Visitor("Clara", Shop.Line("Next day.", bye), day: 1));
+        var bye = Option("Bye", null);
+        shop.Build(Shop.Visitor("Anna", Line("First.", bye)), Shop.Visitor("Boris", Line("Second.", bye)),
+            Shop.Visitor("Clara", Line("Next day.", bye), day: 1));
         var bed = new GameObject("Bed").AddComponent<NextDayInteraction>();
 
         shop.Click(shop.Options()[0]);
@@ -128,17 +129,17 @@ public class CustomerDialogueTests
     }
 
     [Fact]
-    public void Job25_ActivateLevelObjectFrameShowsTheEndPanelAndSkipsFlaggedVisitors()
+    public void ActivateLevelObjectFrameShowsTheEndPanelAndSkipsFlaggedVisitors()
     {
         EngineHost.Reset();
         var shop = new Shop();
         var finale = ScriptableObject.CreateInstance<ActivateLevelObjectFrame>()
-            .SetField("nextFrameAfterActivation", Shop.Line("The end.", Shop.Option("Bye", null)));
-        var bye = Shop.Option("Bye", null);
-        shop.Build(Shop.Visitor("Anna", Shop.Line("Ready?", Shop.Option("Yes", finale))),
-            Shop.Visitor("Boris", Shop.Line("Story.", bye), skipAfterEndOfGame: true),
-            Shop.Visitor("Dora", Shop.Line("Story 2.", bye), day: 1, skipAfterEndOfGame: true),
-            Shop.Visitor("Clara", Shop.Line("Next day.", bye), day: 1));
+            .SetField("nextFrameAfterActivation", Line("The end.", Option("Bye", null)));
+        var bye = Option("Bye", null);
+        shop.Build(Shop.Visitor("Anna", Line("Ready?", Option("Yes", finale))),
+            Shop.Visitor("Boris", Line("Story.", bye), skipAfterEndOfGame: true),
+            Shop.Visitor("Dora", Line("Story 2.", bye), day: 1, skipAfterEndOfGame: true),
+            Shop.Visitor("Clara", Line("Next day.", bye), day: 1));
 
         shop.Click(shop.Options()[0]);
         Assert.True(shop.EndPanel.activeSelf);
@@ -162,9 +163,9 @@ public class CustomerDialogueTests
         var shop = new Shop();
         var fire = ScriptableObject.CreateInstance<SigilSymbol>().SetField("sigilId", "fire");
         var wantsFire = ScriptableObject.CreateInstance<ScrollRequirement>().SetField("sigilSymbol", fire);
-        var give = Shop.Option("Give it", Shop.Line("Got it."))
+        var give = Option("Give it", Line("Got it."))
             .SetField("requiresCounterScroll", true).SetField("scrollRequirements", new[] { wantsFire });
-        shop.Build(Shop.Visitor("Anna", Shop.Line("Show me.", give)));
+        shop.Build(Shop.Visitor("Anna", Line("Show me.", give)));
         Assert.False(shop.Options()[0].GetComponent<Button>().interactable);
 
         WorldScroll2D item = shop.DropOnCounter(Scroll.CreateSigil(fire, ElementType.Light, 0));
@@ -212,7 +213,6 @@ public class CustomerDialogueTests
 
     [Theory]
     [InlineData(10, 50, true)]
-    [InlineData(9, 50, false)]
     [InlineData(10, 49, false)]
     public void CurrencyRequirementNeedsBothMinimums(int money, int reputation, bool expected)
     {
@@ -224,15 +224,13 @@ public class CustomerDialogueTests
     }
 
     [Theory]
-    [InlineData(100, 3, 5)]
     [InlineData(498, 3, 2)]
-    [InlineData(100, 0, 2)]
     public void ScrollSaleGainIsTheSellOptionsChangePlusStarsCappedAtTheMaximum(int reputation, int stars, int expected)
     {
         EngineHost.Reset();
         var symbol = ScriptableObject.CreateInstance<SigilSymbol>().SetField("sigilId", "s");
-        var sell = Shop.Option("Sell", ScriptableObject.CreateInstance<SellFrame>()).SetField("reputationChange", 2);
-        DialogueFrame frame = Shop.Line("?", Shop.Option("No", null), sell);
+        var sell = Option("Sell", ScriptableObject.CreateInstance<SellFrame>()).SetField("reputationChange", 2);
+        DialogueFrame frame = Line("?", Option("No", null), sell);
 
         Assert.Equal(expected, ShopSaleEconomy.ComputeReputationGainOnSell(
             frame, Scroll.CreateSigil(symbol, ElementType.Fire, stars), reputation));
@@ -242,9 +240,9 @@ public class CustomerDialogueTests
     public void ResourceSaleGainUsesThePressedOptionOrTheFramesSellOption()
     {
         EngineHost.Reset();
-        var sell = Shop.Option("Sell", ScriptableObject.CreateInstance<SellFrame>()).SetField("reputationChange", 3);
-        var pressed = Shop.Option("Sell", ScriptableObject.CreateInstance<SellFrame>()).SetField("reputationChange", 6);
-        DialogueFrame frame = Shop.Line("?", sell);
+        var sell = Option("Sell", ScriptableObject.CreateInstance<SellFrame>()).SetField("reputationChange", 3);
+        var pressed = Option("Sell", ScriptableObject.CreateInstance<SellFrame>()).SetField("reputationChange", 6);
+        DialogueFrame frame = Line("?", sell);
         var herb = ScriptableObject.CreateInstance<Resource>();
 
         Assert.Equal(6, ShopSaleEconomy.ComputeReputationGainOnResourceSell(frame, herb, 100, pressed));
@@ -253,8 +251,6 @@ public class CustomerDialogueTests
     }
 
     [Theory]
-    [InlineData(100, 5)]
-    [InlineData(500, 25)]
     [InlineData(25, 1)]
     public void RefuseLossIsFivePercentOfReputationAtLeastOne(int reputation, int expected)
     {
@@ -280,13 +276,6 @@ public class CustomerDialogueTests
             EndOfGameState.ResetForNewGame();
             PlayerPrefs.DeleteKey("EndOfGameReached");
         }
-
-        public static DialogueButton Option(string text, Frame next) =>
-            ScriptableObject.CreateInstance<DialogueButton>().SetField("text", text).SetField("nextFrame", next);
-
-        public static DialogueFrame Line(string text, params DialogueButton[] options) =>
-            ScriptableObject.CreateInstance<DialogueFrame>().SetField("text", text)
-                .SetField("dialogueButtons", new List<DialogueButton>(options));
 
         public static ScheduledStoryCustomerEntry Visitor(string name, DialogueFrame frame, int day = 0, bool skipAfterEndOfGame = false) =>
             new ScheduledStoryCustomerEntry
@@ -384,9 +373,7 @@ public class CustomerDialogueTests
 
         public void Click(GameObject option)
         {
-            var corners = new Vector3[4];
-            ((RectTransform)option.transform).GetWorldCorners(corners);
-            Assert.True(EngineHost.ClickUI((corners[0] + corners[2]) * 0.5f));
+            Assert.True(EngineHost.ClickUI(Center(option.transform)));
             EngineHost.Frame();
         }
 

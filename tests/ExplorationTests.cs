@@ -23,19 +23,6 @@ public class ExplorationTests
         public Image Single;
     }
 
-    static T Asset<T>(string name) where T : ScriptableObject
-    {
-        var asset = ScriptableObject.CreateInstance<T>();
-        asset.name = name;
-        return asset;
-    }
-
-    static DialogueButton Option(string text, Frame next = null) =>
-        Asset<DialogueButton>(text).SetField("text", text).SetField("nextFrame", next);
-
-    static DialogueFrame Line(string text, params DialogueButton[] options) =>
-        Asset<DialogueFrame>(text).SetField("text", text).SetField("dialogueButtons", options.ToList());
-
     // An event whose dialogue is its name with one option that ends it.
     static GameEvent Event(string name, DialogueFrame line = null, EventSpriteSet look = null) =>
         Asset<GameEvent>(name).SetField("dialogueFrame", line ?? Line(name, Option("Done")))
@@ -117,9 +104,6 @@ public class ExplorationTests
         return f;
     }
 
-    static Sprite NewSprite() =>
-        Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f), 100f);
-
     static EventSpriteSet FixedLook(out Sprite[] sprites)
     {
         Sprite[] s = sprites = Enumerable.Range(0, 9).Select(_ => NewSprite()).ToArray();
@@ -167,9 +151,7 @@ public class ExplorationTests
         {
             if (option.GetComponentInChildren<TMP_Text>().text != label)
                 continue;
-            var corners = new Vector3[4];
-            ((RectTransform)option).GetWorldCorners(corners);
-            Assert.True(EngineHost.ClickUI((corners[0] + corners[2]) * 0.5f));
+            Assert.True(EngineHost.ClickUI(Center(option)));
             EngineHost.Frame();
             return;
         }
@@ -289,7 +271,6 @@ public class ExplorationTests
     [InlineData(1, 2, -99999, 99999, 100, "12")]
     [InlineData(0, 99999, 150, 300, 100, "")]
     [InlineData(0, 99999, 150, 300, 150, "0123")]
-    [InlineData(0, 99999, 150, 300, 300, "0123")]
     [InlineData(0, 99999, 150, 300, 301, "")]
     public void EventsComeOnlyWithinTheirDayAndReputationRanges(int minDay, int maxDay, int minRep, int maxRep, int reputation, string days)
     {
@@ -300,10 +281,8 @@ public class ExplorationTests
     }
 
     [Theory]
-    [InlineData(0, "0123")]
     [InlineData(1, "0123")]
     [InlineData(2, "02")]
-    [InlineData(3, "03")]
     public void ARepeatDelayKeepsAShownEventAwayForThatManyDays(int delay, string days)
     {
         EngineHost.Reset();

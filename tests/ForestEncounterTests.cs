@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -7,38 +6,19 @@ using UnityEngine.UI;
 using Xunit;
 using static SceneKit;
 
-/// <summary>Job 19: a forest encounter won, lost or fled through its panel and inventory.</summary>
+/// <summary>A forest encounter won, lost or fled through its panel and inventory.</summary>
 public class ForestEncounterTests
 {
     static readonly Vector2 DropZone = new Vector2(1500f, 540f), EscapeButton = new Vector2(1500f, 100f);
 
-    static T Asset<T>(string name) where T : ScriptableObject
-    {
-        var asset = ScriptableObject.CreateInstance<T>();
-        asset.name = name;
-        return asset;
-    }
-
-    static DialogueFrame Line(string text, params DialogueButton[] options) =>
-        Asset<DialogueFrame>(text).SetField("text", text).SetField("dialogueButtons", options.ToList());
-
-    static DialogueButton Option(string text, Frame next = null) =>
-        Asset<DialogueButton>(text).SetField("text", text).SetField("nextFrame", next);
-
     static GameEvent Event(string name, DialogueFrame line) => Asset<GameEvent>(name).SetField("dialogueFrame", line);
 
-    static Vector2 Center(Transform rect)
-    {
-        var corners = new Vector3[4];
-        ((RectTransform)rect).GetWorldCorners(corners);
-        return (corners[0] + corners[2]) * 0.5f;
-    }
 
     [Theory]
     [InlineData("fire", "The wolf lets you pass.")]
     [InlineData("water", "The wolf bites you.")]
     [InlineData("escape", "You run back to the path.")]
-    public void Job19_TheRightScrollWinsAWrongOneFailsAndEscapeFlees(string play, string shown)
+    public void TheRightScrollWinsAWrongOneFailsAndEscapeFlees(string play, string shown)
     {
         EngineHost.Reset();
         var fire = Asset<SigilSymbol>("Fire").SetField("sigilId", "fire");

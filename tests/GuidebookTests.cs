@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 using Tab = GuidebookEntryCategory;
 
-/// <summary>Jobs 21 and 22: the guidebook at the workbench and its unlocks; then the save file's load rule.</summary>
+/// <summary>The guidebook at the workbench and its unlocks; then the save file's load rule.</summary>
 public class GuidebookTests
 {
     static readonly Vector2 OpenButton = new Vector2(160f, 940f), SymbolsTab = new Vector2(660f, 990f),

@@ -4,8 +4,9 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static SceneKit;
 
-/// <summary>Jobs 9 and 10: the inventory window's shelves, tabs and tooltips, and dragging slots out.</summary>
+/// <summary>The inventory window's shelves, tabs and tooltips, and dragging slots out.</summary>
 public class InventoryWindowTests
 {
     private static readonly Vector2 TabButtonPoint = new Vector2(1310f, 790f);
@@ -102,13 +103,6 @@ public class InventoryWindowTests
     {
         var symbol = ScriptableObject.CreateInstance<SigilSymbol>().SetField("sigilId", id).SetField("NameSymbol", id);
         return Scroll.CreateSigil(symbol, ElementType.Fire, stars);
-    }
-
-    private static Vector2 Center(Component slot)
-    {
-        var corners = new Vector3[4];
-        ((RectTransform)slot.transform).GetWorldCorners(corners);
-        return (Vector2)((corners[0] + corners[2]) * 0.5f);
     }
 
     private void AddItems(out Scroll first)

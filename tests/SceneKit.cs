@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -6,6 +7,53 @@ using UnityEngine.UI;
 /// <summary>Scene-building shared by the tests.</summary>
 static class SceneKit
 {
+    public static T Asset<T>(string name) where T : ScriptableObject
+    {
+        var asset = ScriptableObject.CreateInstance<T>();
+        asset.name = name;
+        return asset;
+    }
+
+    public static DialogueButton Option(string text, Frame next = null) =>
+        Asset<DialogueButton>(text).SetField("text", text).SetField("nextFrame", next);
+
+    public static DialogueFrame Line(string text, params DialogueButton[] options) =>
+        Asset<DialogueFrame>(text).SetField("text", text).SetField("dialogueButtons", new List<DialogueButton>(options));
+
+    public static Sprite NewSprite() =>
+        Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f), 100f);
+
+    /// <summary>A 64 px sprite holding a black ring of radius 24 px on a clear ground.</summary>
+    public static Sprite RingSprite()
+    {
+        var texture = new Texture2D(64, 64, TextureFormat.RGBA32, false);
+        for (int y = 0; y < 64; y++)
+            for (int x = 0; x < 64; x++)
+            {
+                float d = Vector2.Distance(new Vector2(x + 0.5f, y + 0.5f), new Vector2(32f, 32f));
+                texture.SetPixel(x, y, Mathf.Abs(d - 24f) <= 1.5f ? Color.black : new Color(0f, 0f, 0f, 0f));
+            }
+        texture.Apply();
+        return Sprite.Create(texture, new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f), 100f);
+    }
+
+    /// <summary>The screen point at the centre of a UI object's rectangle.</summary>
+    public static Vector2 Center(Component ui)
+    {
+        var corners = new Vector3[4];
+        ((RectTransform)ui.transform).GetWorldCorners(corners);
+        return (corners[0] + corners[2]) * 0.5f;
+    }
+
+    /// <summary>Stretches the rectangle over its whole parent.</summary>
+    public static RectTransform Stretch(RectTransform rect)
+    {
+        rect.anchorMin = Vector2.zero;
+        rect.anchorMax = Vector2.one;
+        rect.sizeDelta = Vector2.zero;
+        return rect;
+    }
+
     /// <summary>A UI object under the parent (parented first, so a prefab's children stay in the prefab).</summary>
     public static RectTransform Ui(string name, Transform parent, Vector2 position, Vector2 size, params Type[] components)
     {

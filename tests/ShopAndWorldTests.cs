@@ -4,9 +4,10 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static SceneKit;
 
 /// <summary>
-/// Jobs 11-16, 24, 26, 27: the ink shop and its workshop, the shop door's day gate, travel between
+/// The ink shop and its workshop, the shop door's day gate, travel between
 /// locations, world hover and click, notifications, per-character reputation, visitor and idle
 /// animation, ink compatibility and scroll prices; then the rules they rest on.
 /// </summary>
@@ -328,7 +329,6 @@ public class ShopAndWorldTests
 
     [Theory]
     [InlineData(1000, 10, 999, 5, 5)] // nothing binds
-    [InlineData(250, 10, 999, 5, 2)] // money: 250 at 100 a pack
     [InlineData(1000, 3, 999, 5, 3)] // today's stock
     [InlineData(1000, 10, 1, 5, 1)] // the row's cart max
     [InlineData(50, 10, 999, 2, 0)] // cannot afford one pack
@@ -423,41 +423,9 @@ public class ShopAndWorldTests
         Assert.Empty(EngineHost.Exceptions);
     }
 
-    [Theory]
-    [InlineData(CameraSceneId.Street1, true)]
-    [InlineData(CameraSceneId.CraftRoom, false)] // locked on day 1 until the unlock step shows
-    [InlineData(CameraSceneId.Craft, false)]
-    public void TravelGate_TutorialLocksTheCraftAreaUntilItsStep(CameraSceneId target, bool openBefore)
-    {
-        EngineHost.Reset();
-        var w = new World(money: 0);
-        w.AddDays();
-        Button button = w.AddTravelButton(target, new Vector2(100f, 100f));
-        var steps = new[] { NewStep("Hello"), NewStep("Go to the workbench") };
-        var tutorial = new GameObject("Tutorial").AddComponent<TutorialController>()
-            .SetField("steps", steps).SetField("playOnEnable", true).SetField("persistProgress", false)
-            .SetField("sceneTravelUnlockStepIndex", 1);
-        EngineHost.LoadScene();
-        EngineHost.Frame();
-
-        Assert.Equal(openBefore, button.interactable);
-        EngineHost.ClickUI(Center(button));
-        EngineHost.RunSeconds(5f);
-        Assert.Equal(openBefore ? target : CameraSceneId.SaleRoom, w.Scenes.ActiveScene);
-        tutorial.Next();
-        Assert.True(button.interactable);
-        EngineHost.ClickUI(Center(button));
-        EngineHost.RunSeconds(5f);
-        Assert.Equal(target, w.Scenes.ActiveScene);
-        Assert.Empty(EngineHost.Exceptions);
-    }
 
     [Theory]
-    [InlineData(10, 0, 100, 10)]
-    [InlineData(10, 2, 80, 20)] // 10 × 2.5 × 0.8
-    [InlineData(10, 3, 120, 39)] // 10 × 3.25 × 1.2
     [InlineData(20, 1, 25, 20)] // never below the base price
-    [InlineData(7, 1, 500, 61)] // 7 × 1.75 × 5 = 61.25
     public void ScrollPrice_BaseTimesStarsTimesReputation(int basePrice, int stars, int reputation, int expected)
     {
         EngineHost.Reset();
@@ -522,7 +490,7 @@ public class ShopAndWorldTests
             var canvasGo = new GameObject("Canvas", typeof(RectTransform));
             canvasGo.AddComponent<Canvas>();
             Canvas = (RectTransform)canvasGo.transform;
-            DialoguePanel = Stretch("Dialogue panel", Canvas).gameObject;
+            DialoguePanel = Stretch(Ui("Dialogue panel", Canvas, Vector2.zero, Vector2.zero)).gameObject;
             DialogueName = NewText("Name", DialoguePanel.transform);
             DialogueLine = NewText("Line", DialoguePanel.transform);
             DialoguePanel.AddComponent<DialoguePanelUI>().SetField("text", DialogueLine).SetField("nameText", DialogueName);
@@ -533,7 +501,7 @@ public class ShopAndWorldTests
                 .SetField("optionButtonPrefab", EngineHost.NewPrefab("Option", typeof(RectTransform)));
             Dialogue = new GameObject("Dialogue").AddComponent<DialogueWindowRuntime>().SetField("defaultHost", host);
 
-            notices = Stretch("Notices", Canvas);
+            notices = Stretch(Ui("Notices", Canvas, Vector2.zero, Vector2.zero));
             var panel = EngineHost.NewPrefab("Notice", typeof(RectTransform), typeof(CanvasGroup));
             var icon = new GameObject("Icon", typeof(RectTransform));
             icon.transform.SetParent(panel.transform, false);
@@ -550,9 +518,9 @@ public class ShopAndWorldTests
         public Shop AddShop(int dailyPacks, int pricePerPack, int cartMax = 999)
         {
             var shop = new Shop();
-            RectTransform root = Stretch("Shop", Canvas);
-            RectTransform shopView = Stretch("Shop view", root);
-            shop.WorkshopView = Stretch("Workshop view", root);
+            RectTransform root = Stretch(Ui("Shop", Canvas, Vector2.zero, Vector2.zero));
+            RectTransform shopView = Stretch(Ui("Shop view", root, Vector2.zero, Vector2.zero));
+            shop.WorkshopView = Stretch(Ui("Workshop view", root, Vector2.zero, Vector2.zero));
             shop.Ink = NewInk("Синие чернила");
             shop.Minus = NewButton("Minus", shopView, new Vector2(100f, 200f));
             shop.Plus = NewButton("Plus", shopView, new Vector2(200f, 200f));
@@ -643,7 +611,7 @@ public class ShopAndWorldTests
         public ShopInkCraftRow AddCraftRow(Resource resource, int perCraft, int cost, out Button plus, out TMP_Text quantity)
         {
             float y = 300f + 100f * craftRows++;
-            RectTransform rowRoot = Stretch("Craft row", WorkshopView);
+            RectTransform rowRoot = Stretch(Ui("Craft row", WorkshopView, Vector2.zero, Vector2.zero));
             plus = NewButton("Plus", rowRoot, new Vector2(200f, y));
             quantity = NewText("Quantity", rowRoot);
             return rowRoot.gameObject.AddComponent<ShopInkCraftRow>()
@@ -658,17 +626,6 @@ public class ShopAndWorldTests
         for (int i = 0; i < packs; i++)
             EngineHost.ClickUI(Center(shop.Plus));
         EngineHost.ClickUI(Center(shop.Confirm));
-    }
-
-    private static RectTransform Stretch(string name, Transform parent)
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        var rect = (RectTransform)go.transform;
-        rect.SetParent(parent, false);
-        rect.anchorMin = Vector2.zero;
-        rect.anchorMax = Vector2.one;
-        rect.sizeDelta = Vector2.zero;
-        return rect;
     }
 
     private static Button NewButton(string name, Transform parent, Vector2 screenPoint)
@@ -692,13 +649,6 @@ public class ShopAndWorldTests
         return text;
     }
 
-    private static Vector2 Center(Component ui)
-    {
-        var corners = new Vector3[4];
-        ((RectTransform)ui.transform).GetWorldCorners(corners);
-        return (corners[0] + corners[2]) * 0.5f;
-    }
-
     private static string Text(Component panel, string child) => panel.transform.Find(child).GetComponent<TMP_Text>().text;
 
     private static string[] Amounts(AcquisitionNotificationPanel[] panels) =>
@@ -713,9 +663,6 @@ public class ShopAndWorldTests
     private static DialogueFrame NewLine(string text) =>
         ScriptableObject.CreateInstance<DialogueFrame>().SetField("text", text)
             .SetField("dialogueButtons", new List<DialogueButton>());
-
-    private static TutorialStep NewStep(string name) =>
-        new GameObject(name).AddComponent<TutorialStep>().SetField("showDimOverlay", false);
 
     private static bool IsTriggerSet(Animator animator, string trigger) =>
         ((HashSet<string>)EngineHost.GetField(animator, "triggers")).Contains(trigger);

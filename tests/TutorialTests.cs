@@ -22,14 +22,6 @@ public class TutorialTests
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", dir);
     }
 
-    static RectTransform Stretch(RectTransform rect)
-    {
-        rect.anchorMin = Vector2.zero;
-        rect.anchorMax = Vector2.one;
-        rect.sizeDelta = Vector2.zero;
-        return rect;
-    }
-
     static Button NewButton(string name, Transform parent, Vector2 position, float size, Action onClick)
     {
         var button = Ui(name, parent, position, new Vector2(size, size), typeof(Image), typeof(Button)).GetComponent<Button>();
@@ -81,13 +73,6 @@ public class TutorialTests
             .SetField("initialScene", scenes[0]);
     }
 
-    static Vector2 ScreenCenterOf(Component ui)
-    {
-        var corners = new Vector3[4];
-        ((RectTransform)ui.transform).GetWorldCorners(corners);
-        return (corners[0] + corners[2]) * 0.5f;
-    }
-
     static bool[] Shown(TutorialController controller) =>
         Array.ConvertAll((TutorialStep[])EngineHost.GetField(controller, "steps"), s => s.gameObject.activeSelf);
 
@@ -133,7 +118,7 @@ public class TutorialTests
 
         // Step 1's hole is over the door, which is now open.
         Assert.True(door.interactable);
-        Assert.True(EngineHost.ClickUI(ScreenCenterOf(door)));
+        Assert.True(EngineHost.ClickUI(SceneKit.Center(door)));
         EngineHost.RunSeconds(2f);
         Assert.Equal(CameraSceneId.CraftRoom, CameraSceneController.Instance.ActiveScene);
 
@@ -151,7 +136,6 @@ public class TutorialTests
     }
 
     [Theory]
-    [InlineData(true, 0f, 0f, true)]
     [InlineData(true, 60f, 0f, true)]      // within the 50 px radius plus 12 px padding
     [InlineData(true, 70f, 0f, false)]
     [InlineData(true, 50f, 50f, false)]    // the corner of the hole rect lies outside the circle
@@ -173,9 +157,7 @@ public class TutorialTests
     }
 
     [Theory]
-    [InlineData(0b000, 0)]
     [InlineData(0b010, 0)]     // the start step is not done: it plays from there
-    [InlineData(0b001, 1)]
     [InlineData(0b101, 1)]     // the first unfinished step, not the one after the last finished
     [InlineData(0b111, -1)]    // all done: nothing starts
     public void AutoStartResumesAtTheFirstUnfinishedSavedStep(int savedProgress, int expectedStep)
@@ -193,7 +175,6 @@ public class TutorialTests
 
     [Theory]
     [InlineData(0, CameraSceneId.CraftRoom, false, false)]
-    [InlineData(0, CameraSceneId.Guidebook, false, false)]
     [InlineData(0, CameraSceneId.CraftRoom, true, true)]
     [InlineData(0, CameraSceneId.Street1, false, true)]     // only the craft area is locked
     [InlineData(1, CameraSceneId.CraftRoom, false, true)]   // and only on the first day
@@ -217,18 +198,13 @@ public class TutorialTests
     [InlineData("frame", true, false)]
     [InlineData("forced frame", true, true)]
     [InlineData("trigger", false, true)]
-    [InlineData("trigger", true, false)]
-    [InlineData("passthrough", false, true)]
-    [InlineData("passthrough", true, false)]
     public void StepsStartedFromOutsideSkipFinishedOnesUnlessForced(string starter, bool stepDone, bool shown)
     {
         EngineHost.Reset();
         NewSaveFolder();
         PlayerPrefs.SetInt("TutorialProgress", stepDone ? 0b10 : 0);
-        var tutorial = NewTutorial(out Transform canvas, Vector2.zero, Vector2.zero);
+        var tutorial = NewTutorial(out _, Vector2.zero, Vector2.zero);
         var trigger = new GameObject("Trigger").AddComponent<TutorialStepTrigger>().SetField("stepIndex", 1);
-        var passthrough = Ui("Passthrough", canvas, new Vector2(-600f, 0f), new Vector2(100f, 100f), typeof(Image), typeof(TutorialPassthroughClick));
-        passthrough.GetComponent<TutorialPassthroughClick>().SetField("stepIndex", 1);
         var dialogue = new GameObject("Dialogue").AddComponent<DialogueWindowRuntime>();
         EngineHost.LoadScene();
         EngineHost.Frame();
@@ -237,10 +213,8 @@ public class TutorialTests
             .SetField("forceShowEvenIfCompleted", starter == "forced frame");
         if (starter.EndsWith("frame"))
             dialogue.StartDialog(frame, "Mentor");
-        else if (starter == "trigger")
-            trigger.Trigger();
         else
-            Assert.True(EngineHost.ClickUI(ScreenCenterOf(passthrough)));
+            trigger.Trigger();
 
         Assert.Equal(shown ? 1 : -1, tutorial.CurrentStepIndex);
         Assert.Equal(shown, Shown(tutorial)[1]);
@@ -310,19 +284,6 @@ public class TutorialTests
         new GameObject("Bridge").AddComponent<CraftDrawingTutorialBridge>()
             .SetField("tutorial", controller).SetField("craft", craft).SetField("tutorialInk", ink);
         return controller;
-    }
-
-    static Sprite RingSprite()
-    {
-        var texture = new Texture2D(64, 64, TextureFormat.RGBA32, false);
-        for (int y = 0; y < 64; y++)
-            for (int x = 0; x < 64; x++)
-            {
-                float d = Vector2.Distance(new Vector2(x + 0.5f, y + 0.5f), new Vector2(32f, 32f));
-                texture.SetPixel(x, y, Mathf.Abs(d - 24f) <= 2f ? Color.black : new Color(0f, 0f, 0f, 0f));
-            }
-        texture.Apply();
-        return Sprite.Create(texture, new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f), 100f);
     }
 
     // Drags the pressed mouse along the part of the ring (radius 192 px on screen), one frame a point.

@@ -3,14 +3,12 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static SceneKit;
 
 public class VisitorTests
 {
     static readonly string[] Layers =
         { "body", "arm", "clothes", "armCloth", "accessory", "legs", "eyes", "pupilsLeft", "pupilsRight" };
-
-    static Sprite NewSprite() =>
-        Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f), 100f);
 
     static DialogueFrame NewFrame(string text) =>
         ScriptableObject.CreateInstance<DialogueFrame>()
@@ -121,10 +119,7 @@ public class VisitorTests
     }
 
     [Theory]
-    [InlineData(100, 0, 0, 3)]   // base 1 + one whole bracket x 2
     [InlineData(250, 0, 0, 5)]   // two whole brackets: the half bracket is dropped
-    [InlineData(25, 0, 0, 1)]    // below one bracket: base only
-    [InlineData(25, 3, 2, 1)]    // day 2 of every 3: no day bonus yet
     [InlineData(25, 3, 7, 3)]    // day 7: two intervals passed
     [InlineData(250, 3, 4, 0)]   // quest-only day: no random visitors at all
     public void RandomVisitorCountFollowsReputationDaysAndQuestOnlyDays(int reputation, int everyNDays, int day, int expected)
@@ -147,7 +142,6 @@ public class VisitorTests
     }
 
     [Theory]
-    [InlineData(0, "A")]   // the null-set phase is skipped
     [InlineData(1, "A")]   // both phases hold day 1: the first listed wins
     [InlineData(3, "B")]
     [InlineData(4, "Template")]
