@@ -594,6 +594,7 @@ public class AdventureManager : MonoBehaviour, IDialogueFlow
 
         if (frame is AdventureContinueExplorationFrame)
         {
+            CompleteActiveEventIfAny();
             ShowNextMainEvent();
             return;
         }
@@ -815,6 +816,7 @@ public class AdventureManager : MonoBehaviour, IDialogueFlow
 
         if (encounterInventoryUi == null)
         {
+            encounterInventoryRoot.SetActive(false);
             encounterInventoryUi = encounterInventoryRoot.AddComponent<AdventureEncounterInventoryUI>();
         }
 
@@ -1095,6 +1097,7 @@ public class AdventureManager : MonoBehaviour, IDialogueFlow
 
     private void ExitExploration(CameraSceneId targetScene)
     {
+        CompleteActiveEventIfAny();
         explorationActive = false;
         // This flag sends any later same-day StartExploration to the repeat-entry dialogue instead
         // of the queue. It stays set until PrepareEventsForNewDay runs its reset.

@@ -330,6 +330,27 @@ public class ExplorationTests
     }
 
     [Fact]
+    public void StoryEventsEndedByContinueOrDefeatCountAsFinished()
+    {
+        EngineHost.Reset();
+        var hermit = Event("Hermit", Line("A hermit nods.", Option("Go on", Asset<AdventureContinueExplorationFrame>("Continue"))));
+        var bandit = Event("Bandit", Line("A bandit!", Option("Fight", Asset<AdventureDefeatFrame>("Defeat"))));
+        var gift = Event("Gift").SetField("requiredEvents", new List<GameEvent> { hermit });
+        var rival = Event("Rival").SetField("blockedEvents", new List<GameEvent> { hermit });
+        var f = NewForest(Config(2, new[] { Chain(gift), Chain(rival) },
+            Story(0, hermit), Story(0, bandit, 1), Story(1, hermit), Story(1, bandit)));
+        Assert.Equal("Hermit,Bandit,Rival", Names(Queue(f)));
+
+        EnterForest();
+        Choose(f, "Go on");
+        Choose(f, "Fight");
+        Assert.Equal(CameraSceneId.SaleRoom, CameraSceneController.Instance.ActiveScene);
+        Sleep();
+        Assert.Equal("Gift", Names(Queue(f)));
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
     public void RandomPicksNeverRepeatInADayLeaveZeroWeightsLastAndSkipQuestOnlyDays()
     {
         EngineHost.Reset();

@@ -83,12 +83,11 @@ public class ForestEncounterTests
         Transform canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
         DialogueWindowRuntime runtime = DialogueWindow(canvas, out GameObject panel, out TMP_Text line, out RectTransform options);
 
-        // The encounter panel (hidden in the scene): its inventory on the left, drop zone and escape on the right.
+        // The encounter panel (left active in the scene; the manager hides it): its inventory on the left, drop zone and escape on the right.
         RectTransform encounterPanel = Ui("EncounterPanel", canvas, Vector2.zero, new Vector2(1920f, 1080f));
         RectTransform inventoryRoot = Ui("Inventory", encounterPanel, new Vector2(-500f, 0f), new Vector2(600f, 800f));
         Ui("DropZone", encounterPanel, DropZone - new Vector2(960f, 540f), new Vector2(400f, 400f), typeof(AdventureEncounterDropZone));
         Button escape = Ui("Escape", encounterPanel, EscapeButton - new Vector2(960f, 540f), new Vector2(200f, 80f), typeof(Image), typeof(Button)).GetComponent<Button>();
-        encounterPanel.gameObject.SetActive(false);
         var adventure = new GameObject("Adventure").AddComponent<AdventureManager>()
             .SetField("eventManager", events).SetField("dialogueRuntime", runtime).SetField("eventPanelRoot", new GameObject("EventPanel"))
             .SetField("encounterPanelRoot", encounterPanel.gameObject).SetField("encounterInventoryRoot", inventoryRoot.gameObject)
