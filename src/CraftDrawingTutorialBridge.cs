@@ -79,6 +79,10 @@ public class CraftDrawingTutorialBridge : MonoBehaviour
             craft.TutorialDrawCompleted += OnTutorialDrawCompleted;
             craft.OnTutorialCraftCompletionStarted += OnTutorialCraftCompletionStarted;
         }
+
+        // The controller may already have shown its step on its own enable, before this subscription.
+        if (tutorial != null && tutorial.IsPlaying)
+            OnTutorialStepShown(tutorial.CurrentStepIndex);
     }
 
     private void OnDisable()
@@ -248,13 +252,15 @@ public class CraftDrawingTutorialBridge : MonoBehaviour
             yield break;
         }
 
-        if (pressFinishStepIndex >= 0)
-            tutorial.MarkStepCompleted(pressFinishStepIndex);
-        // The drawing step is left by a jump, never by Next, so it is marked done here as well;
-        // otherwise a later auto start would resume at it.
-        tutorial.MarkStepCompleted(drawOnlyStepIndex);
-
         int nextStep = ResolveAfterDrawStepIndex();
+        // The drawing steps are left by a jump, never by Next, so they are marked done here, unless
+        // the failure step follows: its retry goes back to them, and a later auto start should too.
+        bool leavesDrawing = nextStep != afterDrawFailureStepIndex;
+        if (pressFinishStepIndex >= 0 && leavesDrawing)
+            tutorial.MarkStepCompleted(pressFinishStepIndex);
+        if (leavesDrawing)
+            tutorial.MarkStepCompleted(drawOnlyStepIndex);
+
         pendingAfterDrawStepIndex = nextStep;
         if (nextStep < 0)
         {

@@ -39,6 +39,11 @@ public class TutorialPassthroughClick : MonoBehaviour, IPointerClickHandler
         if (controller == null)
             return;
 
+        // Like Next, moving a playing tutorial on past its current step saves that step as done.
+        bool moves = !useTryShowStep || !controller.IsStepCompleted(stepIndex);
+        if (moves && controller.IsPlaying && stepIndex > controller.CurrentStepIndex)
+            controller.MarkStepCompleted(controller.CurrentStepIndex);
+
         if (useTryShowStep)
             controller.TryShowStep(stepIndex);
         else

@@ -271,6 +271,29 @@ public class TutorialTests
         Assert.Empty(EngineHost.Exceptions);
     }
 
+    [Fact]
+    public void TutorialFinishedThroughItsPassthroughStepStartsNothingOnRestart()
+    {
+        EngineHost.Reset();
+        NewSaveFolder();
+        var tutorial = LoadShopTutorial(() => { }, out Button door);
+        // Step 1 moves on to step 2 by a passthrough over the door, not by its Next.
+        Ui("Passthrough", ((TutorialStep[])EngineHost.GetField(tutorial, "steps"))[1].transform, new Vector2(-600f, 0f),
+            new Vector2(100f, 100f), typeof(Image), typeof(TutorialPassthroughClick)).GetComponent<TutorialPassthroughClick>().SetField("stepIndex", 2);
+        Assert.True(EngineHost.ClickUI(NextButton));
+        EngineHost.Frames(2);
+        Assert.True(EngineHost.ClickUI(ScreenCenterOf(door)));
+        EngineHost.RunSeconds(2f);
+        Assert.Equal(CameraSceneId.CraftRoom, CameraSceneController.Instance.ActiveScene);
+        Assert.True(EngineHost.ClickUI(NextButton));
+        Assert.False(tutorial.IsPlaying);
+
+        EngineHost.Reset();
+        tutorial = LoadShopTutorial(() => { }, out _);
+        Assert.False(tutorial.IsPlaying);
+        Assert.Equal(new[] { false, false, false }, Shown(tutorial));
+    }
+
     // The open workbench (ring symbol, sequential mode) on its own canvas under an eight-step
     // tutorial bridged with the default step indices: step 4's hole is on Finish, steps 5 and 6 have
     // theirs on the claim button.
@@ -342,7 +365,7 @@ public class TutorialTests
 
     [Theory]
     [InlineData(true, 7, 0b1111111)]   // a pass goes on past both after-draw steps, all before them done
-    [InlineData(false, 3, 0b1011111)]  // a burned scroll goes back to the drawing step
+    [InlineData(false, 3, 0b1000111)]  // a burned scroll goes back to the drawing step, still open
     public void DrawingStepsAllowFinishAtSeventyPercentAndLeadOnByTheResult(bool inkFits, int stepAfterClaim, int progress)
     {
         EngineHost.Reset();
@@ -383,6 +406,36 @@ public class TutorialTests
             Assert.True(craft.IsDrawing && craft.IsTutorialCraftMode);
         }
 
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
+    public void BurnedTutorialScrollClaimedResumesAtTheDrawingStepWithItsInkOnRestart()
+    {
+        EngineHost.Reset();
+        NewSaveFolder();
+        PlayerPrefs.SetInt("TutorialProgress", 0b111);
+        var tutorial = NewDrawingTutorial(false, out CraftSystemV2 craft, out _);
+        EngineHost.LoadScene();
+        craft.OpenCraftWindow();
+        tutorial.StartTutorial(3);
+        EngineHost.Frame();
+        EngineHost.ClickUI(Center);
+        EngineHost.ClickUI(SymbolButton);
+        EngineHost.Frame();
+        TraceRing(1f);
+        EngineHost.ClickUI(Finish);
+        EngineHost.RunSeconds(1f);
+        Assert.True(EngineHost.ClickUI(Claim));
+        EngineHost.Frame();
+        Assert.Equal(0b1000111, PlayerPrefs.GetInt("TutorialProgress"));
+
+        EngineHost.Reset();
+        tutorial = NewDrawingTutorial(false, out _, out Inventory inventory).SetField("playOnEnable", true);
+        EngineHost.LoadScene();
+        EngineHost.Frame();
+        Assert.Equal(3, tutorial.CurrentStepIndex);
+        Assert.Equal(100, inventory.InkEntries[0].count);
         Assert.Empty(EngineHost.Exceptions);
     }
 }
