@@ -256,7 +256,7 @@ public class TutorialTests
             new Vector2(100f, 100f), typeof(Image), typeof(TutorialPassthroughClick)).GetComponent<TutorialPassthroughClick>().SetField("stepIndex", 2);
         Assert.True(EngineHost.ClickUI(NextButton));
         EngineHost.Frames(2);
-        Assert.True(EngineHost.ClickUI(ScreenCenterOf(door)));
+        Assert.True(EngineHost.ClickUI(SceneKit.Center(door)));
         EngineHost.RunSeconds(2f);
         Assert.Equal(CameraSceneId.CraftRoom, CameraSceneController.Instance.ActiveScene);
         Assert.True(EngineHost.ClickUI(NextButton));
