@@ -138,7 +138,7 @@ static class Program
         counter.GetComponent<BoxCollider2D>().isTrigger = true;
         counter.AddComponent<ProductArea>().SetField("customerDialogueManager", talk);
 
-        // The workbench: CraftSystemV2 and its window, the host the buttons call, the guidebook.
+        // The workbench: CraftSystemV2 and its window, the host the buttons call, the guidebook on its window.
         craftWindow = Ui("CraftWindow", canvas, 0, 0, 1920, 1080, typeof(Image));
         GameObject workbench = new GameObject("CraftWorkbenchHost");
         var craft = workbench.AddComponent<CraftSystemV2>();
@@ -154,8 +154,8 @@ static class Program
             .SetField("craftButtonRoot", Btn("CraftButton", "Craft", craftWindow.transform, 600, -400, 200, 80, host.Craft).gameObject)
             .SetField("exitCraftButton", Btn("ExitButton", "Leave", craftWindow.transform, -800, -450, 200, 80, host.CloseCraftWindow))
             .SetField("panelButtonPrefab", panelButton).SetField("colorButtonPrefab", panelButton);
-        new GameObject("Guidebook").AddComponent<Guidebook>()
-            .SetField("GuidebookWindow", Ui("GuidebookWindow", canvas, 0, 0, 1200, 800));
+        GameObject guidebookWindow = Ui("GuidebookWindow", canvas, 0, 0, 1200, 800);
+        guidebookWindow.AddComponent<Guidebook>().SetField("GuidebookWindow", guidebookWindow);
 
         // The ink shop, the forest (AdventureManager with its EventManager), and the notifications.
         var shop = new GameObject("ShopController").AddComponent<ShopController>().SetField("dialogueRuntime", shopRuntime)

@@ -31,8 +31,8 @@ public class ArmPivotSwing : MonoBehaviour
     }
 
     /// <summary>
-    /// Awake and OnEnable both re-capture the offset and rotation from the current pose, so
-    /// re-enabling mid-swing makes that pose the new base.
+    /// Awake and OnEnable both re-capture the offset and rotation from the current pose, less the
+    /// kept angle.
     /// </summary>
     private void Awake()
     {
@@ -83,8 +83,9 @@ public class ArmPivotSwing : MonoBehaviour
             return;
         }
 
-        startOffset = transform.position - pivot.position;
-        startRotation = transform.rotation;
+        Quaternion unswing = Quaternion.Euler(0f, 0f, -currentAngle);
+        startOffset = unswing * (transform.position - pivot.position);
+        startRotation = unswing * transform.rotation;
         float minAngle = Mathf.Min(fromAngle, toAngle);
         float maxAngle = Mathf.Max(fromAngle, toAngle);
         // Keeps the angle from a previous enable, clamped into the possibly edited range.

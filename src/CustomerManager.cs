@@ -403,6 +403,10 @@ public class CustomerManager : MonoBehaviour
         // already correct when the player comes back.
         PrepareCustomerAtIndex(currentCustomer);
 
+        if (ShouldPlayVisitAnimations())
+            yield return visitAnimator.PlayArrive();
+
+        // Checked after the arrival, since the player may have left the room during it.
         if (!IsViewingSaleRoom())
         {
             pendingDialogueForCurrentCustomer = true;
@@ -410,9 +414,6 @@ public class CustomerManager : MonoBehaviour
             visitTransitionCoroutine = null;
             yield break;
         }
-
-        if (ShouldPlayVisitAnimations())
-            yield return visitAnimator.PlayArrive();
 
         StartDialogueForCurrentCustomer();
         isVisitTransitionRunning = false;

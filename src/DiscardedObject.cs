@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -30,6 +32,7 @@ public class DiscardedObject : MonoBehaviour
     private Graphic highlightTarget;
     private Color normalColor;
     private bool tinted;
+    private static readonly List<RaycastResult> RaycastResults = new List<RaycastResult>();
 
     /// <summary>
     /// A slot prefab without an assigned panel uses its own child named Panel.
@@ -135,7 +138,15 @@ public class DiscardedObject : MonoBehaviour
         if (canvas != null && canvas.renderMode != RenderMode.ScreenSpaceOverlay)
             eventCamera = canvas.worldCamera != null ? canvas.worldCamera : Camera.main;
 
-        return RectTransformUtility.RectangleContainsScreenPoint(rect, Input.mousePosition, eventCamera);
+        if (!RectTransformUtility.RectangleContainsScreenPoint(rect, Input.mousePosition, eventCamera))
+            return false;
+
+        // A slot covered by other UI does not react: the topmost UI hit must be inside this slot.
+        EventSystem es = EventSystem.current;
+        if (es == null)
+            return true;
+        es.RaycastAll(new PointerEventData(es) { position = Input.mousePosition }, RaycastResults);
+        return RaycastResults.Count > 0 && RaycastResults[0].gameObject.transform.IsChildOf(transform);
     }
 
     /// <summary>

@@ -80,6 +80,14 @@ public class UIDrawingCanvas : MonoBehaviour
         FlushTextureIfDirty();
     }
 
+    /// <summary>
+    /// A canvas turned off mid-stroke never sees the release, so the stroke ends here.
+    /// </summary>
+    private void OnDisable()
+    {
+        ResetStrokeState();
+    }
+
     public void ClearDrawing()
     {
         if (drawingTexture == null)
@@ -202,6 +210,7 @@ public class UIDrawingCanvas : MonoBehaviour
             nextApplyTime = Time.unscaledTime + applyInterval;
         }
         lastPixelPos = null;
+        isPaintingStroke = false;
     }
 
     private void InitializeTexture()

@@ -258,6 +258,7 @@ public class CraftDrawingTests
         if (toppedUp)
         {
             Assert.True(b.Session.IsDrawingActive);
+            Assert.False(b.Session.IsPainting); // the stroke cut off by the ink-out is over
             Assert.True(b.Craft.IsDrawing);
             Assert.False(b.Title.transform.parent.gameObject.activeSelf);
             return;

@@ -124,7 +124,7 @@ public class InventoryWindowTests
     public void ShelvesTabsHeaderAndTooltipFollowTheInventory()
     {
         BuildScene();
-        AddItems(out Scroll first);
+        AddItems(out _);
 
         Assert.Equal("1", dayText.text);
         Assert.Equal("42", moneyText.text);
@@ -134,12 +134,13 @@ public class InventoryWindowTests
         Assert.Single(resourceSlots);
         Assert.Equal("3", resourceSlots[0].transform.Find("Count").GetComponent<TMP_Text>().text);
 
-        Transform tooltip = scrollSlots[0].transform.Find("Panel");
+        // The last slot, drawn over the others wherever the layout puts them.
+        Transform tooltip = scrollSlots[1].transform.Find("Panel");
         Assert.False(tooltip.gameObject.activeSelf);
-        EngineHost.MoveMouse(Center(scrollSlots[0]));
+        EngineHost.MoveMouse(Center(scrollSlots[1]));
         EngineHost.Frame();
         Assert.True(tooltip.gameObject.activeSelf);
-        Assert.Equal(first.GetDisplayTitle(), tooltip.Find("Title").GetComponent<TMP_Text>().text);
+        Assert.Equal(Inventory.Instance.Scrolls[1].GetDisplayTitle(), tooltip.Find("Title").GetComponent<TMP_Text>().text);
 
         Assert.True(scrollArea.activeSelf);
         Assert.True(EngineHost.ClickUI(TabButtonPoint));
@@ -148,6 +149,12 @@ public class InventoryWindowTests
         Assert.False(tooltip.gameObject.activeSelf);
         EngineHost.ClickUI(TabButtonPoint);
         Assert.True(scrollArea.activeSelf);
+
+        // A panel drawn over the window covers the slot, which then shows no tooltip.
+        Rect(Ui("Cover", scrollArea.transform.root, typeof(Image)), new Vector2(800f, 600f), Vector2.zero);
+        EngineHost.MoveMouse(Center(scrollSlots[1]));
+        EngineHost.Frame();
+        Assert.False(tooltip.gameObject.activeSelf);
         Assert.Empty(EngineHost.Exceptions);
     }
 

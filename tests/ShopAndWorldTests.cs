@@ -267,6 +267,35 @@ public class ShopAndWorldTests
     }
 
     [Fact]
+    public void VisitorAnimation_NextDialogueWaitsForThePlayerWhoLeftDuringTheArrival()
+    {
+        EngineHost.Reset();
+        var w = new World(money: 0);
+        CustomerManager customers = w.AddDays(ScriptableObject.CreateInstance<StoryCustomer>().SetField("dialogueFrame", NewLine("Hello.")),
+            ScriptableObject.CreateInstance<StoryCustomer>().SetField("dialogueFrame", NewLine("Just passing by.")));
+        customers.SetField("customerDialogueManager",
+            new GameObject("Talk").AddComponent<CustomerDialogueManager>().SetField("dialogueRuntime", w.Dialogue));
+        var figure = new GameObject("Visitor");
+        figure.AddComponent<CustomerVisitAnimator>().SetField("standardAnimator", figure.AddComponent<Animator>());
+        Button away = w.AddTravelButton(CameraSceneId.InkShop, new Vector2(100f, 100f));
+        Button back = w.AddTravelButton(CameraSceneId.SaleRoom, new Vector2(300f, 100f));
+        EngineHost.LoadScene();
+        EngineHost.RunSeconds(1.1f);
+
+        customers.NextCustomer();
+        EngineHost.RunSeconds(0.3f);
+        Assert.True(EngineHost.ClickUI(Center(away))); // the camera gets there during the 1 s arrival after the 0.8 s departure
+        EngineHost.RunSeconds(2f);
+        Assert.Equal(CameraSceneId.InkShop, w.Scenes.ActiveScene);
+        Assert.False(w.DialoguePanel.activeSelf);
+        Assert.True(EngineHost.ClickUI(Center(back)));
+        EngineHost.RunSeconds(2.5f);
+        Assert.True(w.DialoguePanel.activeSelf);
+        Assert.Equal("Just passing by.", w.DialogueLine.text);
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    [Fact]
     public void ArmSwing_RotatesAroundThePivotBetweenItsAngles()
     {
         EngineHost.Reset();
@@ -287,6 +316,11 @@ public class ShopAndWorldTests
             highest = System.Math.Max(highest, angle);
             if (i == 5)
                 Assert.Equal(-3f, angle, 2); // 0.1 s clockwise
+            if (i == 59) // hidden and shown mid-swing, as the workbench hides the world: the range stays
+            {
+                arm.SetActive(false);
+                arm.SetActive(true);
+            }
         }
 
         Assert.Equal(-8f, lowest, 2);
