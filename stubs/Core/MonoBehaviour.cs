@@ -120,6 +120,7 @@ namespace UnityEngine
                     Finish();
                     return;
                 }
+                if (done) return; // the step stopped its own coroutine
                 if (!more)
                 {
                     stack.Pop();

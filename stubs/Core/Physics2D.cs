@@ -242,7 +242,7 @@ namespace UnityEngine
     {
         internal static readonly HashSet<(Collider2D, Collider2D)> physicsContacts = new HashSet<(Collider2D, Collider2D)>();
 
-        /// <summary>Compares this frame's overlaps of trigger pairs with the last frame's and sends
+        /// <summary>Compares this frame's overlaps of trigger pairs (one of them on a dynamic body) with the last frame's and sends
         /// OnTriggerEnter2D / OnTriggerExit2D to the MonoBehaviours on both objects.</summary>
         internal static void UpdateTriggers()
         {
@@ -257,6 +257,7 @@ namespace UnityEngine
                     Collider2D a = cols[i], b = cols[j];
                     if (!a.isTrigger && !b.isTrigger) continue;
                     if (a.gameObjectRef == b.gameObjectRef) continue;
+                    if (!IsDynamic(a) && !IsDynamic(b)) continue; // kinematic and static colliders touch only dynamic bodies
                     if (!Overlap2D(bounds[i], bounds[j])) continue;
                     now.Add(a.instanceId < b.instanceId ? (a, b) : (b, a));
                 }
@@ -271,6 +272,8 @@ namespace UnityEngine
             foreach ((Collider2D a, Collider2D b) in exits) { SendTrigger(a, b, "OnTriggerExit2D"); SendTrigger(b, a, "OnTriggerExit2D"); }
             foreach ((Collider2D a, Collider2D b) in enters) { SendTrigger(a, b, "OnTriggerEnter2D"); SendTrigger(b, a, "OnTriggerEnter2D"); }
         }
+
+        static bool IsDynamic(Collider2D c) => c.attachedRigidbody is Rigidbody2D rb && rb.bodyType == RigidbodyType2D.Dynamic;
 
         static bool Overlap2D(Bounds a, Bounds b) =>
             a.min.x <= b.max.x && a.max.x >= b.min.x && a.min.y <= b.max.y && a.max.y >= b.min.y;

@@ -279,12 +279,16 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Sprites made by Create have no physics shape.</summary>
-        public int GetPhysicsShapeCount() => 0;
+        /// <summary>A sprite made by Create has one physics shape: its rect outline, around the pivot, in world units.</summary>
+        public int GetPhysicsShapeCount() => 1;
 
         public int GetPhysicsShape(int shapeIdx, List<Vector2> physicsShape)
         {
-            throw new IndexOutOfRangeException("The sprite has no physics shape " + shapeIdx);
+            if (shapeIdx != 0) throw new IndexOutOfRangeException("The sprite has no physics shape " + shapeIdx);
+            Bounds b = bounds;
+            physicsShape.Clear();
+            physicsShape.AddRange(new[] { new Vector2(b.min.x, b.min.y), new Vector2(b.max.x, b.min.y), new Vector2(b.max.x, b.max.y), new Vector2(b.min.x, b.max.y) });
+            return physicsShape.Count;
         }
     }
 }
