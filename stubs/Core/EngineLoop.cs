@@ -162,6 +162,7 @@ namespace UnityEngine
                 if (mb.started && mb.isActiveAndEnabled) SendMessageTo(mb, "LateUpdate", null);
             Physics2D.Step(Time.deltaTime);
             FlushDestroys();
+            UI.LayoutRebuilder.RebuildAll();
             Input.EndFrame();
         }
 
