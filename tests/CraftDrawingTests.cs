@@ -11,8 +11,9 @@ public class CraftDrawingTests
     // The main shape button (the drawing area) is 512x512 at the screen centre, one screen pixel a
     // texture pixel; the 64 px ring sprite (radius 24) is stretched 8x onto it.
     const float Cx = 960f, Cy = 540f, Ring = 192f;
-    static readonly Vector2 SymbolButton = new Vector2(260f, 540f), InkSwitch = new Vector2(1660f, 840f),
-        InkButton = new Vector2(1660f, 540f), FinishButton = new Vector2(1560f, 140f), ClaimButton = new Vector2(960f, 140f);
+    // The symbol and ink panels stack their buttons (a decoy first): the ring and the ink are the second.
+    static readonly Vector2 SymbolButton = new Vector2(260f, 390f), InkSwitch = new Vector2(1660f, 840f),
+        InkButton = new Vector2(1660f, 440f), FinishButton = new Vector2(1560f, 140f), ClaimButton = new Vector2(960f, 140f);
 
     class Bench
     {
@@ -43,16 +44,17 @@ public class CraftDrawingTests
         return Sprite.Create(texture, new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f), 100f);
     }
 
-    // The scene of job 6: level, camera rooms, guidebook, inventory (the ring symbol and one ink),
-    // the workbench in the world and CraftSystemV2 with its window, panels and buttons.
+    // The scene of job 6: level, camera rooms, guidebook, inventory (a dot and the ring symbol, a water ink
+    // and the fire ink), the workbench in the main location and CraftSystemV2 with its window, panels and buttons.
     static Bench Load(int inkUnits, SigilStarRatingTable table = null)
     {
         EngineHost.Reset();
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH",
             Path.Combine(Path.GetTempPath(), "CraftDrawingTests", Guid.NewGuid().ToString("N")));
         var b = new Bench();
+        var main = new GameObject("MainLocation");
         new GameObject("Level").AddComponent<LevelController>().SetField("sleepPanel", new GameObject("Sleep"))
-            .PhysicalObjects = new List<GameObject>();
+            .SetField("mainLocation", main).PhysicalObjects = new List<GameObject>();
         var camera = new GameObject("Camera");
         camera.AddComponent<Camera>();
         var spots = new List<CameraSceneSpot>();
@@ -69,10 +71,12 @@ public class CraftDrawingTests
             .SetField("entries", new List<EntryDefinition> { page }).SetField("GuidebookWindow", new GameObject("GuidebookWindow"));
         b.Inventory = new GameObject("Inventory").AddComponent<Inventory>()
             .SetField("inventoryWindows", new List<InventoryWindow>())
-            .SetField("sigilSymbols", new List<SigilSymbol> { symbol })
-            .SetField("inkEntries", new List<InkEntry> { new InkEntry { ink = b.Ink, count = inkUnits } });
+            .SetField("sigilSymbols", new List<SigilSymbol> { ScriptableObject.CreateInstance<SigilSymbol>().SetField("NameSymbol", "Dot"), symbol })
+            .SetField("inkEntries", new List<InkEntry> { new InkEntry { ink = ScriptableObject.CreateInstance<Ink>()
+                .SetField("color", Color.blue).SetField("elementType", ElementType.Water), count = 100 }, new InkEntry { ink = b.Ink, count = inkUnits } });
 
         var workbench = new GameObject("Workbench");
+        workbench.transform.SetParent(main.transform);
         workbench.AddComponent<SpriteRenderer>().sprite = RingSprite();
         workbench.AddComponent<BoxCollider2D>();
         workbench.AddComponent<Clickable2D>();
@@ -81,8 +85,8 @@ public class CraftDrawingTests
         Transform canvas = new GameObject("Canvas", typeof(RectTransform)).AddComponent<Canvas>().transform;
         RectTransform window = Ui("CraftWindow", canvas, 0, 0, 1920, 1080);
         RectTransform shape = Ui("MainShape", window, 0, 0, 512, 512, typeof(Image), typeof(Button));
-        RectTransform symbols = Ui("Symbols", window, -700, 0, 200, 600);
-        RectTransform colors = Ui("Colors", window, 700, 0, 200, 400);
+        RectTransform symbols = Ui("Symbols", window, -700, 0, 200, 600, typeof(VerticalLayoutGroup));
+        RectTransform colors = Ui("Colors", window, 700, 0, 200, 400, typeof(VerticalLayoutGroup));
         RectTransform inkSwitch = Ui("InkSwitch", window, 700, 300, 100, 100, typeof(Image), typeof(Button));
         RectTransform finish = Ui("CraftButton", window, 600, -400, 200, 80, typeof(Image), typeof(Button));
         Ui("Label", finish, 0, 0, 200, 80, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>().raycastTarget = false;
@@ -130,8 +134,10 @@ public class CraftDrawingTests
         EngineHost.Frame();
         Assert.Equal(CameraSceneId.Craft, CameraSceneController.Instance.ActiveScene);
         Assert.True(EngineHost.ClickUI(new Vector2(Cx, Cy)));
+        EngineHost.Frame(); // the panel's buttons are laid out at the end of the frame
         Assert.True(EngineHost.ClickUI(SymbolButton));
         Assert.True(EngineHost.ClickUI(InkSwitch));
+        EngineHost.Frame();
         Assert.True(EngineHost.ClickUI(InkButton));
         EngineHost.Frame();
         Assert.True(b.Craft.IsDrawing);

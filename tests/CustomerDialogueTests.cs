@@ -78,7 +78,7 @@ public class CustomerDialogueTests
 
         for (int i = 0; i < 3; i++)
         {
-            WorldScroll2D wrong = shop.DropOnCounter(Scroll.CreateSigil(water, ElementType.Water, 1));
+            WorldScroll2D wrong = shop.DragOnCounter(Scroll.CreateSigil(water, ElementType.Water, 1));
             Assert.NotEqual(Vector2.zero, wrong.GetComponent<Rigidbody2D>().linearVelocity);
             EngineHost.Frames(30);
         }
@@ -355,6 +355,7 @@ public class CustomerDialogueTests
                 .SetField("customerDialogueManager", dialogue);
 
             counter = new GameObject("Counter");
+            counter.transform.position = new Vector3(3f, -3f, 0f); // below the dialogue panel's right side
             counter.AddComponent<BoxCollider2D>().isTrigger = true;
             counter.AddComponent<ProductArea>().SetField("customerDialogueManager", dialogue);
 
@@ -368,6 +369,23 @@ public class CustomerDialogueTests
             var item = new GameObject("Scroll", typeof(BoxCollider2D), typeof(Rigidbody2D)).AddComponent<WorldScroll2D>();
             item.transform.position = counter.transform.position;
             item.Init(scroll);
+            EngineHost.Frame();
+            return item;
+        }
+
+        /// <summary>A scroll lying left of the counter, pressed, dragged over it and released there.</summary>
+        public WorldScroll2D DragOnCounter(Scroll scroll)
+        {
+            var item = new GameObject("Scroll", typeof(BoxCollider2D), typeof(Rigidbody2D)).AddComponent<WorldScroll2D>();
+            item.transform.position = counter.transform.position + new Vector3(-6f, 0f, 0f);
+            item.Init(scroll);
+            EngineHost.MoveMouse(Camera.main.WorldToScreenPoint(item.transform.position));
+            EngineHost.PressMouse();
+            EngineHost.Frame();
+            EngineHost.MoveMouse(Camera.main.WorldToScreenPoint(counter.transform.position));
+            EngineHost.Frames(2);
+            Assert.Equal(Vector2.zero, item.GetComponent<Rigidbody2D>().linearVelocity); // not thrown while held
+            EngineHost.ReleaseMouse();
             EngineHost.Frame();
             return item;
         }

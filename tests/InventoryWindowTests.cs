@@ -111,11 +111,11 @@ public class InventoryWindowTests
         return (Vector2)((corners[0] + corners[2]) * 0.5f);
     }
 
-    private void AddItems(out Scroll first)
+    private void AddItems(out Scroll second)
     {
-        first = NewScroll("flame", 2);
-        Inventory.Instance.AddScroll(first);
-        Inventory.Instance.AddScroll(NewScroll("wave", 1));
+        second = NewScroll("wave", 1);
+        Inventory.Instance.AddScroll(NewScroll("flame", 2));
+        Inventory.Instance.AddScroll(second);
         Inventory.Instance.AddResource(herb, 3);
         EngineHost.Frame();
     }
@@ -124,7 +124,7 @@ public class InventoryWindowTests
     public void ShelvesTabsHeaderAndTooltipFollowTheInventory()
     {
         BuildScene();
-        AddItems(out Scroll first);
+        AddItems(out Scroll second);
 
         Assert.Equal("1", dayText.text);
         Assert.Equal("42", moneyText.text);
@@ -134,12 +134,12 @@ public class InventoryWindowTests
         Assert.Single(resourceSlots);
         Assert.Equal("3", resourceSlots[0].transform.Find("Count").GetComponent<TMP_Text>().text);
 
-        Transform tooltip = scrollSlots[0].transform.Find("Panel");
+        Transform tooltip = scrollSlots[1].transform.Find("Panel");
         Assert.False(tooltip.gameObject.activeSelf);
-        EngineHost.MoveMouse(Center(scrollSlots[0]));
+        EngineHost.MoveMouse(Center(scrollSlots[1]));
         EngineHost.Frame();
         Assert.True(tooltip.gameObject.activeSelf);
-        Assert.Equal(first.GetDisplayTitle(), tooltip.Find("Title").GetComponent<TMP_Text>().text);
+        Assert.Equal(second.GetDisplayTitle(), tooltip.Find("Title").GetComponent<TMP_Text>().text);
 
         Assert.True(scrollArea.activeSelf);
         Assert.True(EngineHost.ClickUI(TabButtonPoint));
@@ -156,8 +156,13 @@ public class InventoryWindowTests
     {
         BuildScene();
         AddItems(out _);
+        var moss = ScriptableObject.CreateInstance<Resource>().SetField("resourceName", "Moss")
+            .SetField("icon", Sprite.Create(new Texture2D(64, 32), new Rect(0, 0, 64, 32), new Vector2(0.5f, 0.5f)));
+        Inventory.Instance.AddResource(moss, 3);
+        Inventory.Instance.AddResource(ScriptableObject.CreateInstance<Resource>().SetField("resourceName", "Root"), 1);
         EngineHost.ClickUI(TabButtonPoint);
-        InventoryResourceEntryUI slot = resourcesContent.GetComponentInChildren<InventoryResourceEntryUI>(true);
+        EngineHost.Frame();
+        InventoryResourceEntryUI slot = resourcesContent.GetComponentsInChildren<InventoryResourceEntryUI>(true)[1];
 
         EngineHost.MoveMouse(Center(slot));
         EngineHost.PressMouse();
@@ -167,15 +172,16 @@ public class InventoryWindowTests
 
         WorldResource2D held = Object.FindFirstObjectByType<WorldResource2D>();
         Assert.NotNull(held);
-        Assert.Same(herb, held.ResourceData);
+        Assert.Same(moss, held.ResourceData);
+        Assert.NotNull(held.GetComponent<PolygonCollider2D>()); // shaped from the icon
         Assert.Equal(Camera.main.ScreenToWorldPoint(new Vector3(200f, 300f, 10f)), held.transform.position);
-        Assert.Equal(2, Inventory.Instance.GetResourceCount(herb));
-        Assert.Equal("2", resourcesContent.GetComponentInChildren<InventoryResourceEntryUI>(true).transform.Find("Count").GetComponent<TMP_Text>().text);
+        Assert.Equal(2, Inventory.Instance.GetResourceCount(moss));
+        Assert.Equal("2", resourcesContent.GetComponentsInChildren<InventoryResourceEntryUI>(true)[1].transform.Find("Count").GetComponent<TMP_Text>().text);
 
         EngineHost.MoveMouse(PanelPoint);
         EngineHost.ReleaseMouse();
         EngineHost.Frame();
-        Assert.Equal(3, Inventory.Instance.GetResourceCount(herb));
+        Assert.Equal(3, Inventory.Instance.GetResourceCount(moss));
         Assert.Null(Object.FindFirstObjectByType<WorldResource2D>());
         Assert.False(PlayerHeldItemTracker.IsHoldingItem);
         Assert.Empty(EngineHost.Exceptions);
