@@ -73,7 +73,7 @@ public class CraftDrawingTests
             .SetField("inventoryWindows", new List<InventoryWindow>())
             .SetField("sigilSymbols", new List<SigilSymbol> { ScriptableObject.CreateInstance<SigilSymbol>().SetField("NameSymbol", "Dot"), symbol })
             .SetField("inkEntries", new List<InkEntry> { new InkEntry { ink = ScriptableObject.CreateInstance<Ink>()
-                .SetField("color", Color.blue).SetField("elementType", ElementType.Water), count = 100 }, new InkEntry { ink = b.Ink, count = inkUnits } });
+                .SetField("color", new Color(0f, 0f, 1f)).SetField("elementType", ElementType.Water), count = 100 }, new InkEntry { ink = b.Ink, count = inkUnits } });
 
         var workbench = new GameObject("Workbench");
         workbench.transform.SetParent(main.transform);

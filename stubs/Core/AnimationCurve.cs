@@ -1,6 +1,5 @@
 // Stand-in for Unity (stubs/): AnimationCurve (keys with tangents, Hermite evaluation) and Random.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -34,14 +33,6 @@ namespace UnityEngine
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, t), new Keyframe(timeEnd, valueEnd, t, 0f));
         }
 
-        public int AddKey(float time, float value)
-        {
-            List<Keyframe> list = new List<Keyframe>(keys) { new Keyframe(time, value) };
-            list.Sort((a, b) => a.time.CompareTo(b.time));
-            keys = list.ToArray();
-            return list.FindIndex(k => k.time == time);
-        }
-
         public float Evaluate(float time)
         {
             if (keys.Length == 0) return 0f;
@@ -69,21 +60,10 @@ namespace UnityEngine
         /// <summary>Seeds the stand-in's generator (EngineHost.Reset seeds it again).</summary>
         public static void InitState(int seed) => rng = new System.Random(seed);
 
-        public static float value => (float)rng.NextDouble();
-
         public static float Range(float minInclusive, float maxInclusive) =>
             minInclusive + (float)rng.NextDouble() * (maxInclusive - minInclusive);
 
         public static int Range(int minInclusive, int maxExclusive) =>
             maxExclusive <= minInclusive ? minInclusive : rng.Next(minInclusive, maxExclusive);
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                double a = rng.NextDouble() * 2.0 * Math.PI, r = Math.Sqrt(rng.NextDouble());
-                return new Vector2((float)(Math.Cos(a) * r), (float)(Math.Sin(a) * r));
-            }
-        }
     }
 }

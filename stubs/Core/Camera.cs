@@ -7,7 +7,6 @@ namespace UnityEngine
         public bool orthographic { get; set; } = true;
         public float orthographicSize = 5f;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
 
         /// <summary>The first enabled camera in the scene (the stand-in has no tags).</summary>
         public static Camera main
@@ -20,8 +19,6 @@ namespace UnityEngine
             }
         }
 
-        public int pixelWidth => EngineHost.ScreenWidth;
-        public int pixelHeight => EngineHost.ScreenHeight;
         public float aspect => (float)EngineHost.ScreenWidth / EngineHost.ScreenHeight;
         public Rect pixelRect => new Rect(0f, 0f, EngineHost.ScreenWidth, EngineHost.ScreenHeight);
 

@@ -15,15 +15,11 @@ namespace UnityEngine
         public static void LogError(object message, Object context) => Console.Error.WriteLine("Error: " + message + Ctx(context));
         public static void LogException(Exception exception) => EngineHost.LogException(exception);
         public static void LogException(Exception exception, Object context) => EngineHost.LogException(exception);
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
     }
 
     public static class Application
     {
         public static bool isPlaying => true;
-        public static bool isEditor => false;
 
         /// <summary>UNITY_PERSISTENT_DATA_PATH, else a folder under the temp dir; created on demand.</summary>
         public static string persistentDataPath

@@ -48,16 +48,6 @@ namespace UnityEngine
                 if (!so.destroyed && so is T t) yield return t;
         }
 
-        internal static int RootIndex(Transform t)
-        {
-            int i = 0;
-            foreach (GameObject go in allGameObjects)
-            {
-                if (go.transformComponent == t) return i;
-                if (!go.destroyed && go.transformComponent.parentTransform == null) i++;
-            }
-            return -1;
-        }
 
         static List<MonoBehaviour> LiveBehaviours()
         {

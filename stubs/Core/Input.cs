@@ -7,10 +7,8 @@ namespace UnityEngine
         internal static bool buttonHeld, buttonDown, buttonUp;
 
         public static Vector3 mousePosition => mousePositionValue;
-        public static bool GetMouseButton(int button) => button == 0 && buttonHeld;
         public static bool GetMouseButtonDown(int button) => button == 0 && buttonDown;
         public static bool GetMouseButtonUp(int button) => button == 0 && buttonUp;
-        public static bool mousePresent => true;
 
         internal static void EndFrame() { buttonDown = false; buttonUp = false; }
 

@@ -37,9 +37,6 @@ namespace UnityEngine
             return target;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite) =>
-            Fill(objectToOverwrite, JsonNode.Parse(json) as JsonObject);
-
         static object New(Type t)
         {
             if (t.IsValueType) return Activator.CreateInstance(t);

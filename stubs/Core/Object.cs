@@ -85,7 +85,6 @@ namespace UnityEngine
 
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
 
-        public static void DontDestroyOnLoad(Object target) { }
 
         // ---- Instantiate ----
 

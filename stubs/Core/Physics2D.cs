@@ -103,7 +103,6 @@ namespace UnityEngine
 
         public void SetPath(int index, List<Vector2> points) => paths[index] = new List<Vector2>(points);
         public void SetPath(int index, Vector2[] points) => paths[index] = new List<Vector2>(points);
-        public Vector2[] GetPath(int index) => paths[index].ToArray();
 
         internal override List<Vector2> WorldOutline()
         {
@@ -134,7 +133,6 @@ namespace UnityEngine
         public Vector2 point { get; internal set; }
         public float distance { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody2D rigidbody => collider != null ? collider.attachedRigidbody : null;
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
@@ -176,8 +174,6 @@ namespace UnityEngine
             if (bodyType != RigidbodyType2D.Dynamic || freezeRotation) return;
             angularVelocity += mode == ForceMode2D.Impulse ? torque / mass : torque / mass * Time.fixedDeltaTime;
         }
-
-        public void MovePosition(Vector2 p) => position = p;
 
         internal void Step(float dt)
         {

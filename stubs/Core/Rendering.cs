@@ -8,7 +8,6 @@ namespace UnityEngine
         public bool enabled = true;
         public int sortingLayerID;
         public int sortingOrder;
-        public string sortingLayerName = "Default";
         public Material sharedMaterial;
 
         public Material material { get => sharedMaterial; set => sharedMaterial = value; }
@@ -18,28 +17,24 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
+        public bool flipX;
     }
 
     public struct SortingLayer
     {
         /// <summary>The stand-in knows only the default layer (id 0, value 0); an id is its own value.</summary>
         public static int GetLayerValueFromID(int id) => id;
-        public static int NameToID(string name) => 0;
     }
 
     public static class Gizmos
     {
         public static Color color { get; set; } = Color.white;
         public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
     }
 
     public struct AnimatorStateInfo
     {
         public float normalizedTime => 0f;
-        public float length => 0f;
         public bool IsName(string name) => false;
     }
 
@@ -52,6 +47,5 @@ namespace UnityEngine
         public void ResetTrigger(string name) => triggers.Remove(name);
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => default;
         public bool IsInTransition(int layerIndex) => false;
-        public float speed { get; set; } = 1f;
     }
 }

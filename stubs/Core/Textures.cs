@@ -78,8 +78,6 @@ namespace UnityEngine
 
         public bool isReadable => true;
 
-        public Color GetPixel(int x, int y) => Texel(x, y);
-        public Color GetPixelBilinear(float u, float v) => Sample(u, v);
         public void SetPixel(int x, int y, Color color)
         {
             if (x >= 0 && y >= 0 && x < w && y < h) pixels[y * w + x] = color;
@@ -132,7 +130,6 @@ namespace UnityEngine
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
-        public bool Reinitialize(int width, int height) { Resize(width, height); return true; }
 
         /// <summary>Copies a rectangle of RenderTexture.active (bottom-left origin) to (destX, destY).</summary>
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
@@ -236,13 +233,10 @@ namespace UnityEngine
 
         public void SetColor(string name, Color value) => values[Shader.PropertyToID(name)] = value;
         public void SetColor(int id, Color value) => values[id] = value;
-        public Color GetColor(string name) => values.TryGetValue(Shader.PropertyToID(name), out Vector4 v) ? (Color)v : Color.clear;
         public void SetFloat(string name, float value) => values[Shader.PropertyToID(name)] = new Vector4(value, 0f, 0f, 0f);
         public void SetFloat(int id, float value) => values[id] = new Vector4(value, 0f, 0f, 0f);
-        public float GetFloat(int id) => values.TryGetValue(id, out Vector4 v) ? v.x : 0f;
         public void SetVector(string name, Vector4 value) => values[Shader.PropertyToID(name)] = value;
         public void SetVector(int id, Vector4 value) => values[id] = value;
-        public Vector4 GetVector(int id) => values.TryGetValue(id, out Vector4 v) ? v : Vector4.zero;
     }
 
     public sealed class Sprite : Object

@@ -53,29 +53,13 @@ namespace UnityEngine
 
         public Vector3 lossyScale => parentTransform == null ? localScaleField : Vector3.Scale(parentTransform.lossyScale, localScaleField);
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get => localRotationField.eulerAngles;
-            set => localRotation = Quaternion.Euler(value);
-        }
-
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 local = localRotationField * Vector3.Scale(localScaleField, p) + localPosition;
             return parentTransform == null ? local : parentTransform.TransformPoint(local);
         }
-
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 
         public Vector3 InverseTransformPoint(Vector3 p)
         {
@@ -84,14 +68,9 @@ namespace UnityEngine
             return new Vector3(Div(v.x, localScaleField.x), Div(v.y, localScaleField.y), Div(v.z, localScaleField.z));
         }
 
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
         public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
 
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
-
-        public void Translate(Vector3 translation) => localPosition += translation;
 
         // ---- hierarchy ----
 
@@ -168,8 +147,6 @@ namespace UnityEngine
             return t;
         }
 
-        public int GetSiblingIndex() => parentTransform == null ? EngineHost.RootIndex(this) : parentTransform.children.IndexOf(this);
-
         public void SetSiblingIndex(int index)
         {
             if (parentTransform == null) return;
@@ -182,11 +159,6 @@ namespace UnityEngine
         public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void DetachChildren()
-        {
-            foreach (Transform c in children.ToArray()) c.SetParent(null, true);
-        }
 
         public IEnumerator GetEnumerator()
         {

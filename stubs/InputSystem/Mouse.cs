@@ -6,17 +6,11 @@ namespace UnityEngine.InputSystem
         public abstract TValue ReadValue();
     }
 
-    public class InputDevice { }
-
-    public class Pointer : InputDevice
-    {
-        public UnityEngine.InputSystem.Controls.Vector2Control position { get; } = new UnityEngine.InputSystem.Controls.Vector2Control();
-    }
-
-    public class Mouse : Pointer
+    public class Mouse
     {
         static readonly Mouse instance = new Mouse();
         public static Mouse current => instance;
+        public UnityEngine.InputSystem.Controls.Vector2Control position { get; } = new UnityEngine.InputSystem.Controls.Vector2Control();
         public UnityEngine.InputSystem.Controls.ButtonControl leftButton { get; } = new UnityEngine.InputSystem.Controls.ButtonControl();
     }
 }
