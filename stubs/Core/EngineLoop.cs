@@ -48,7 +48,6 @@ namespace UnityEngine
                 if (!so.destroyed && so is T t) yield return t;
         }
 
-
         static List<MonoBehaviour> LiveBehaviours()
         {
             List<MonoBehaviour> list = new List<MonoBehaviour>();

@@ -85,7 +85,6 @@ namespace UnityEngine
 
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
 
-
         // ---- Instantiate ----
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, true);
