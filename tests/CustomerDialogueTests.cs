@@ -49,7 +49,7 @@ public class CustomerDialogueTests
             .SetField("scrollRequirements", new[] { wantsFire })));
         Assert.False(shop.Options()[0].GetComponent<Button>().interactable);
 
-        WorldScroll2D item = shop.DropOnCounter(Scroll.CreateSigil(fire, ElementType.Fire, 2));
+        WorldScroll2D item = shop.DragOnCounter(Scroll.CreateSigil(fire, ElementType.Fire, 2));
 
         // 10 x (1 + 2 x 0.75) at reputation 100 = 25; reputation 2 authored + 2 stars = 4.
         Assert.Equal(new[] { "Sell +25$ +4(<>)" }, shop.OptionTexts());
@@ -168,7 +168,7 @@ public class CustomerDialogueTests
         shop.Build(Shop.Visitor("Anna", Line("Show me.", give)));
         Assert.False(shop.Options()[0].GetComponent<Button>().interactable);
 
-        WorldScroll2D item = shop.DropOnCounter(Scroll.CreateSigil(fire, ElementType.Light, 0));
+        WorldScroll2D item = shop.DragOnCounter(Scroll.CreateSigil(fire, ElementType.Light, 0));
         Assert.True(shop.Options()[0].GetComponent<Button>().interactable);
         shop.Click(shop.Options()[0]);
 
@@ -265,7 +265,7 @@ public class CustomerDialogueTests
     private sealed class Shop
     {
         public CurrencyManager Currency;
-        public GameObject PanelRoot, SleepPanel, SleepBlockedPanel, EndPanel;
+        public GameObject SleepPanel, SleepBlockedPanel, EndPanel;
         public TMP_Text LineText, NameText, DayText;
         private Transform optionsContainer;
         private GameObject counter;
@@ -318,24 +318,9 @@ public class CustomerDialogueTests
 
             var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
             new GameObject("EventSystem", typeof(EventSystem));
-            PanelRoot = new GameObject("Panel", typeof(RectTransform));
-            PanelRoot.transform.SetParent(canvas.transform, false);
-            LineText = Ui<TextMeshProUGUI>("Line", PanelRoot.transform);
-            NameText = Ui<TextMeshProUGUI>("Name", PanelRoot.transform);
-            PanelRoot.AddComponent<DialoguePanelUI>().SetField("text", LineText).SetField("nameText", NameText);
-            var container = Ui<RectTransform>("Options", PanelRoot.transform);
-            container.sizeDelta = new Vector2(800f, 300f);
-            optionsContainer = container;
-
-            GameObject prefab = EngineHost.NewPrefab("Option", typeof(RectTransform), typeof(Image), typeof(Button));
-            prefab.GetComponent<RectTransform>().sizeDelta = new Vector2(300f, 60f);
-            var label = Ui<TextMeshProUGUI>("Label", prefab.transform);
-            prefab.AddComponent<DialogueOptionButton>().SetField("icon", prefab.GetComponent<Image>())
-                .SetField("text", label).SetField("button", prefab.GetComponent<Button>());
-
-            var host = new GameObject("Host").AddComponent<DialoguePanelHost>().SetField("panelRoot", PanelRoot)
-                .SetField("optionsContainer", container).SetField("optionButtonPrefab", prefab);
-            var runtime = new GameObject("Runtime").AddComponent<DialogueWindowRuntime>().SetField("defaultHost", host);
+            var runtime = DialogueWindow(canvas.transform, out GameObject panel, out LineText, out RectTransform options);
+            NameText = panel.transform.Find("Name").GetComponent<TMP_Text>();
+            optionsContainer = options;
             var dialogue = new GameObject("Customer Dialogue").AddComponent<CustomerDialogueManager>()
                 .SetField("dialogueRuntime", runtime);
             DayText = new GameObject("Day").AddComponent<TextMeshProUGUI>();
@@ -344,7 +329,7 @@ public class CustomerDialogueTests
                 .SetField("customerDialogueManager", dialogue);
 
             counter = new GameObject("Counter");
-            counter.transform.position = new Vector3(3f, -3f, 0f); // below the dialogue panel's right side
+            counter.transform.position = new Vector3(7.5f, -3f, 0f); // right of the dialogue panel
             counter.AddComponent<BoxCollider2D>().isTrigger = true;
             counter.AddComponent<ProductArea>().SetField("customerDialogueManager", dialogue);
 
@@ -352,21 +337,11 @@ public class CustomerDialogueTests
             EngineHost.Frame();
         }
 
-        /// <summary>A scroll released over the counter, as a drag from the inventory leaves it.</summary>
-        public WorldScroll2D DropOnCounter(Scroll scroll)
-        {
-            var item = new GameObject("Scroll", typeof(BoxCollider2D), typeof(Rigidbody2D)).AddComponent<WorldScroll2D>();
-            item.transform.position = counter.transform.position;
-            item.Init(scroll);
-            EngineHost.Frame();
-            return item;
-        }
-
-        /// <summary>A scroll lying left of the counter, pressed, dragged over it and released there.</summary>
+        /// <summary>A scroll lying above the counter, pressed, dragged over it and released there.</summary>
         public WorldScroll2D DragOnCounter(Scroll scroll)
         {
             var item = new GameObject("Scroll", typeof(BoxCollider2D), typeof(Rigidbody2D)).AddComponent<WorldScroll2D>();
-            item.transform.position = counter.transform.position + new Vector3(-6f, 0f, 0f);
+            item.transform.position = counter.transform.position + new Vector3(0f, 4f, 0f);
             item.Init(scroll);
             EngineHost.MoveMouse(Camera.main.WorldToScreenPoint(item.transform.position));
             EngineHost.PressMouse();
@@ -393,13 +368,6 @@ public class CustomerDialogueTests
         {
             Assert.True(EngineHost.ClickUI(Center(option.transform)));
             EngineHost.Frame();
-        }
-
-        private static T Ui<T>(string name, Transform parent) where T : Component
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            return go.GetComponent<T>() ?? go.AddComponent<T>();
         }
     }
 }

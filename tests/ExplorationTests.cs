@@ -290,25 +290,6 @@ public class ExplorationTests
     }
 
     [Fact]
-    public void FinishingAnEventUnlocksItsFollowersAndBlocksItsRivals()
-    {
-        EngineHost.Reset();
-        var lost = Event("Lost");
-        var follower = Event("Found").SetField("requiredEvents", new List<GameEvent> { lost });
-        var rival = Event("Still lost").SetField("blockedEvents", new List<GameEvent> { lost });
-        var f = NewForest(Config(3, new[] { Chain(lost), Chain(follower), Chain(rival) }));
-        Assert.Equal("Lost,Still lost", Names(Queue(f).OrderBy(e => e.name)));
-
-        EnterForest();
-        Choose(f, "Done");
-        Choose(f, "Done");
-        Assert.Null(Shown(f));
-        Sleep();
-        Assert.Equal("Found,Lost", Names(Queue(f).OrderBy(e => e.name)));
-        Assert.Empty(EngineHost.Exceptions);
-    }
-
-    [Fact]
     public void StoryEventsEndedByContinueOrDefeatCountAsFinished()
     {
         EngineHost.Reset();

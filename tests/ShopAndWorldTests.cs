@@ -457,18 +457,16 @@ public class ShopAndWorldTests
         Assert.Empty(EngineHost.Exceptions);
     }
 
-
-    [Theory]
-    [InlineData(20, 1, 25, 20)] // never below the base price
-    public void ScrollPrice_BaseTimesStarsTimesReputation(int basePrice, int stars, int reputation, int expected)
+    [Fact]
+    public void ScrollPrice_NeverBelowTheBasePrice()
     {
         EngineHost.Reset();
         var prices = new GameObject("Prices").AddComponent<ScrollPriceCalculator>();
         EngineHost.LoadScene();
 
-        Scroll scroll = Scroll.CreateSigil(NewSymbol(basePrice), ElementType.Fire, stars);
+        Scroll scroll = Scroll.CreateSigil(NewSymbol(20), ElementType.Fire, 1);
 
-        Assert.Equal(expected, prices.CalculatePrice(scroll, reputation));
+        Assert.Equal(20, prices.CalculatePrice(scroll, 25)); // 20 × 1.75 × 0.25 = 8.75
         Assert.Empty(EngineHost.Exceptions);
     }
 
