@@ -80,7 +80,8 @@ public class CraftDrawingTutorialBridge : MonoBehaviour
             craft.OnTutorialCraftCompletionStarted += OnTutorialCraftCompletionStarted;
         }
 
-        // The controller may already have shown its step on its own enable, before this subscription.
+        // The controller may already have shown its step on its own enable, before this
+        // subscription.
         if (tutorial != null && tutorial.IsPlaying)
             OnTutorialStepShown(tutorial.CurrentStepIndex);
     }
@@ -253,14 +254,6 @@ public class CraftDrawingTutorialBridge : MonoBehaviour
         }
 
         int nextStep = ResolveAfterDrawStepIndex();
-        // The drawing steps are left by a jump, never by Next, so they are marked done here, unless
-        // the failure step follows: its retry goes back to them, and a later auto start should too.
-        bool leavesDrawing = nextStep != afterDrawFailureStepIndex;
-        if (pressFinishStepIndex >= 0 && leavesDrawing)
-            tutorial.MarkStepCompleted(pressFinishStepIndex);
-        if (leavesDrawing)
-            tutorial.MarkStepCompleted(drawOnlyStepIndex);
-
         pendingAfterDrawStepIndex = nextStep;
         if (nextStep < 0)
         {
@@ -325,7 +318,14 @@ public class CraftDrawingTutorialBridge : MonoBehaviour
         // its own step goes back to the drawing step to try again.
         bool retry = !passed && afterDrawFailureStepIndex >= 0;
         if (!retry)
+        {
+            // The drawing steps are left by a jump, never by Next, so they are marked done only
+            // once the scroll is claimed; until then a later auto start resumes at them.
             tutorial.MarkStepCompleted(afterDrawFailureStepIndex);
+            if (pressFinishStepIndex >= 0)
+                tutorial.MarkStepCompleted(pressFinishStepIndex);
+            tutorial.MarkStepCompleted(drawOnlyStepIndex);
+        }
         tutorial.ShowStep(retry ? drawOnlyStepIndex : Mathf.Max(afterDrawSuccessStepIndex, afterDrawFailureStepIndex) + 1);
     }
 

@@ -153,13 +153,21 @@ public class CustomerDialogueManager : MonoBehaviour, IDialogueFlow
                 RewardFrameApplier.Apply(rewardFrame);
                 ShowFrame(rewardFrame.NextFrameAfterReward, button);
                 return;
+            case TutorialFrame tutorialFrame:
+                TutorialFrameRunner.Apply(tutorialFrame);
+                ShowFrame(tutorialFrame.NextFrameAfterTutorial, button);
+                return;
+            case ActivateLevelObjectFrame activateFrame:
+                ActivateLevelObjectFrameApplier.Apply(activateFrame);
+                ShowFrame(activateFrame.NextFrameAfterActivation, button);
+                return;
             case RejectFrame:
                 ApplyRefuseReputationLoss();
                 break;
         }
 
-        // Dialogue frames (a RejectFrame included), camera moves, tutorial and activate frames and the
-        // end (null) go to the runtime.
+        // Dialogue frames (a RejectFrame included), camera moves and the end (null) go to
+        // the runtime.
         dialogueRuntime.NextFrame(frame, button);
         NotifyFrameShown();
     }

@@ -16,10 +16,11 @@ public class CustomerDialogueTests
         var reward = ScriptableObject.CreateInstance<RewardFrame>()
             .SetField("money", 7)
             .SetField("nextFrameAfterReward", Line("Thank you!", Option("Bye", null)));
+        var tutorial = ScriptableObject.CreateInstance<TutorialFrame>().SetField("nextFrameAfterTutorial", reward);
         var rich = ScriptableObject.CreateInstance<CurrencyRequirement>().SetField("minMoney", 1000);
         var locked = Option("Rich talk", Line("Never shown"))
             .SetField("requiresCurrency", true).SetField("currencyRequirements", new[] { rich });
-        shop.Build(Shop.Visitor("Anna", Line("Hello!", locked, Option("Take a gift", reward))));
+        shop.Build(Shop.Visitor("Anna", Line("Hello!", locked, Option("Take a gift", tutorial))));
 
         Assert.Equal("Hello!", shop.LineText.text);
         Assert.Equal("Anna", shop.NameText.text);

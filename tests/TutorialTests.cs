@@ -353,6 +353,7 @@ public class TutorialTests
         Assert.True(EngineHost.ClickUI(Finish));
         EngineHost.RunSeconds(1f);
         Assert.Equal(inkFits ? 5 : 6, tutorial.CurrentStepIndex);
+        Assert.Equal(0b111, PlayerPrefs.GetInt("TutorialProgress"));
 
         Assert.True(EngineHost.ClickUI(Claim));
         EngineHost.Frame();
@@ -371,28 +372,12 @@ public class TutorialTests
     }
 
     [Fact]
-    public void BurnedTutorialScrollClaimedResumesAtTheDrawingStepWithItsInkOnRestart()
+    public void ASaveWithTheDrawingStepsOpenResumesAtTheDrawingStepWithItsInk()
     {
         EngineHost.Reset();
         NewSaveFolder();
-        PlayerPrefs.SetInt("TutorialProgress", 0b111);
-        var tutorial = NewDrawingTutorial(false, out CraftSystemV2 craft, out _);
-        EngineHost.LoadScene();
-        craft.OpenCraftWindow();
-        tutorial.StartTutorial(3);
-        EngineHost.Frame();
-        EngineHost.ClickUI(Center);
-        EngineHost.ClickUI(SymbolButton);
-        EngineHost.Frame();
-        TraceRing(1f);
-        EngineHost.ClickUI(Finish);
-        EngineHost.RunSeconds(1f);
-        Assert.True(EngineHost.ClickUI(Claim));
-        EngineHost.Frame();
-        Assert.Equal(0b1000111, PlayerPrefs.GetInt("TutorialProgress"));
-
-        EngineHost.Reset();
-        tutorial = NewDrawingTutorial(false, out _, out Inventory inventory).SetField("playOnEnable", true);
+        PlayerPrefs.SetInt("TutorialProgress", 0b1000111);
+        var tutorial = NewDrawingTutorial(false, out _, out Inventory inventory).SetField("playOnEnable", true);
         EngineHost.LoadScene();
         EngineHost.Frame();
         Assert.Equal(3, tutorial.CurrentStepIndex);
