@@ -224,17 +224,16 @@ public class CustomerDialogueTests
         Assert.Equal(expected, requirement.IsSatisfied(money, reputation));
     }
 
-    [Theory]
-    [InlineData(498, 3, 2)]
-    public void ScrollSaleGainIsTheSellOptionsChangePlusStarsCappedAtTheMaximum(int reputation, int stars, int expected)
+    [Fact]
+    public void ScrollSaleGainIsTheSellOptionsChangePlusStarsCappedAtTheMaximum()
     {
         EngineHost.Reset();
         var symbol = ScriptableObject.CreateInstance<SigilSymbol>().SetField("sigilId", "s");
         var sell = Option("Sell", ScriptableObject.CreateInstance<SellFrame>()).SetField("reputationChange", 2);
         DialogueFrame frame = Line("?", Option("No", null), sell);
 
-        Assert.Equal(expected, ShopSaleEconomy.ComputeReputationGainOnSell(
-            frame, Scroll.CreateSigil(symbol, ElementType.Fire, stars), reputation));
+        Assert.Equal(2, ShopSaleEconomy.ComputeReputationGainOnSell(
+            frame, Scroll.CreateSigil(symbol, ElementType.Fire, 3), 498));
     }
 
     [Fact]
@@ -251,12 +250,11 @@ public class CustomerDialogueTests
         Assert.Equal(0, ShopSaleEconomy.ComputeReputationGainOnResourceSell(frame, herb, 500, pressed));
     }
 
-    [Theory]
-    [InlineData(25, 1)]
-    public void RefuseLossIsFivePercentOfReputationAtLeastOne(int reputation, int expected)
+    [Fact]
+    public void RefuseLossIsFivePercentOfReputationAtLeastOne()
     {
         EngineHost.Reset();
-        Assert.Equal(expected, ShopSaleEconomy.ComputeReputationLossOnRefuse(reputation));
+        Assert.Equal(1, ShopSaleEconomy.ComputeReputationLossOnRefuse(25));
     }
 
     /// <summary>

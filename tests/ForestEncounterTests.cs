@@ -13,7 +13,6 @@ public class ForestEncounterTests
 
     static GameEvent Event(string name, DialogueFrame line) => Asset<GameEvent>(name).SetField("dialogueFrame", line);
 
-
     [Theory]
     [InlineData("fire", "The wolf lets you pass.")]
     [InlineData("water", "The wolf bites you.")]

@@ -49,14 +49,13 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_ChildForceExpandHeight = true;
         [SerializeField] private bool m_ChildControlWidth = true;
         [SerializeField] private bool m_ChildControlHeight = true;
-        [SerializeField] private bool m_ReverseArrangement;
 
         public float spacing { get => m_Spacing; set => m_Spacing = value; }
         public bool childForceExpandWidth { get => m_ChildForceExpandWidth; set => m_ChildForceExpandWidth = value; }
         public bool childForceExpandHeight { get => m_ChildForceExpandHeight; set => m_ChildForceExpandHeight = value; }
         public bool childControlWidth { get => m_ChildControlWidth; set => m_ChildControlWidth = value; }
         public bool childControlHeight { get => m_ChildControlHeight; set => m_ChildControlHeight = value; }
-        public bool reverseArrangement { get => m_ReverseArrangement; set => m_ReverseArrangement = value; }
+        public bool reverseArrangement { get; set; }
 
         /// <summary>The active children, in the order they are laid out.</summary>
         List<RectTransform> LayoutChildren()
@@ -64,7 +63,6 @@ namespace UnityEngine.UI
             var list = new List<RectTransform>();
             foreach (Transform c in transform)
                 if (c is RectTransform r && c.gameObject.activeSelf) list.Add(r);
-            if (m_ReverseArrangement) list.Reverse();
             return list;
         }
 
