@@ -34,15 +34,7 @@ public class CraftCustomerRequestTests
         new GameObject("EventSystem", typeof(EventSystem));
         new GameObject("Level").AddComponent<LevelController>().SetField("sleepPanel", new GameObject("Sleep"))
             .PhysicalObjects = new List<GameObject>();
-        var camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraMover));
-        var spots = new List<CameraSceneSpot>();
-        foreach (CameraSceneId id in new[] { CameraSceneId.SaleRoom, CameraSceneId.CraftRoom, CameraSceneId.Craft, CameraSceneId.Guidebook })
-        {
-            var spot = new GameObject(id.ToString());
-            spots.Add(spot.AddComponent<CameraSceneSpot>().SetField("sceneId", id).SetField("entryPoint", spot));
-        }
-        new GameObject("Scenes").AddComponent<CameraSceneController>().SetField("spots", spots)
-            .SetField("cameraScript", camera.GetComponent<CameraMover>());
+        Rooms(0f, CameraSceneId.SaleRoom, CameraSceneId.CraftRoom, CameraSceneId.Craft, CameraSceneId.Guidebook);
         new GameObject("Guidebook").AddComponent<Guidebook>().SetField("entries", new List<EntryDefinition>())
             .SetField("GuidebookWindow", new GameObject("GuidebookWindow"));
         var inventory = new GameObject("Inventory").AddComponent<Inventory>().SetField("inventoryWindows", new List<InventoryWindow>());

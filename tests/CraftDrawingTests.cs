@@ -43,14 +43,7 @@ public class CraftDrawingTests
         var main = new GameObject("MainLocation");
         new GameObject("Level").AddComponent<LevelController>().SetField("sleepPanel", new GameObject("Sleep"))
             .SetField("mainLocation", main).PhysicalObjects = new List<GameObject>();
-        var camera = new GameObject("Camera");
-        camera.AddComponent<Camera>();
-        var spots = new List<CameraSceneSpot>();
-        foreach (CameraSceneId id in new[] { CameraSceneId.CraftRoom, CameraSceneId.Craft, CameraSceneId.Guidebook })
-            spots.Add(new GameObject(id.ToString()).AddComponent<CameraSceneSpot>()
-                .SetField("sceneId", id).SetField("entryPoint", new GameObject(id + "Point")));
-        new GameObject("Rooms").AddComponent<CameraSceneController>().SetField("spots", spots)
-            .SetField("cameraScript", camera.AddComponent<CameraMover>()).SetField("initialScene", CameraSceneId.CraftRoom);
+        Rooms(0f, CameraSceneId.CraftRoom, CameraSceneId.Craft, CameraSceneId.Guidebook);
 
         var symbol = ScriptableObject.CreateInstance<SigilSymbol>().SetField("sprite", RingSprite()).SetField("NameSymbol", "Ring");
         b.Ink = ScriptableObject.CreateInstance<Ink>().SetField("color", Color.red).SetField("elementType", ElementType.Fire);

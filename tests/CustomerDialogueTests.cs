@@ -304,13 +304,7 @@ public class CustomerDialogueTests
                 .SetField("activatableObject", EndPanel);
             level.PhysicalObjects = new List<GameObject>();
             // After the level: the camera's first placement calls LevelController.Instance.
-            var cameraObject = new GameObject("Main Camera", typeof(Camera));
-            var spot = new GameObject("SaleRoom").AddComponent<CameraSceneSpot>()
-                .SetField("sceneId", CameraSceneId.SaleRoom);
-            spot.SetField("entryPoint", spot.gameObject);
-            new GameObject("Scenes").AddComponent<CameraSceneController>()
-                .SetField("cameraScript", cameraObject.AddComponent<CameraMover>())
-                .SetField("spots", new List<CameraSceneSpot> { spot });
+            Rooms(0f, CameraSceneId.SaleRoom);
 
             Currency = new GameObject("Currency").AddComponent<CurrencyManager>();
             new GameObject("Prices").AddComponent<ScrollPriceCalculator>();

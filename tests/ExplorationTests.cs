@@ -53,15 +53,7 @@ public class ExplorationTests
                 .SetField("extraVisitorsPerReputationBracket", 0));
         var events = new GameObject("Events").AddComponent<EventManager>().SetField("generationConfig", config);
 
-        var camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraMover));
-        var spots = new List<CameraSceneSpot>();
-        foreach (CameraSceneId id in new[] { CameraSceneId.ForestInside, CameraSceneId.ForestStreet1, CameraSceneId.ForestStreet2, CameraSceneId.SaleRoom })
-        {
-            var entry = new GameObject(id + "Entry");
-            spots.Add(entry.AddComponent<CameraSceneSpot>().SetField("sceneId", id).SetField("entryPoint", entry));
-        }
-        new GameObject("Scenes").AddComponent<CameraSceneController>().SetField("spots", spots)
-            .SetField("cameraScript", camera.GetComponent<CameraMover>()).SetField("initialScene", CameraSceneId.ForestInside);
+        Rooms(0f, CameraSceneId.ForestInside, CameraSceneId.ForestStreet1, CameraSceneId.ForestStreet2, CameraSceneId.SaleRoom);
 
         Transform canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
         DialogueWindowRuntime runtime = DialogueWindow(canvas, out f.Panel, out f.Line, out f.Options);

@@ -41,12 +41,7 @@ public class ForestEncounterTests
             .SetField("visitorGeneration", Asset<ShopVisitorGenerationConfig>("Visitors").SetField("baseRandomVisitors", 0)
                 .SetField("extraVisitorsPerReputationBracket", 0));
         var events = new GameObject("Events").AddComponent<EventManager>().SetField("generationConfig", config);
-        var camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraMover));
-        var spot = new GameObject("Forest");
-        new GameObject("Scenes").AddComponent<CameraSceneController>().SetField("cameraScript", camera.GetComponent<CameraMover>())
-            .SetField("spots", new List<CameraSceneSpot> { spot.AddComponent<CameraSceneSpot>()
-                .SetField("sceneId", CameraSceneId.ForestInside).SetField("entryPoint", spot) })
-            .SetField("initialScene", CameraSceneId.ForestInside);
+        Rooms(0f, CameraSceneId.ForestInside);
 
         // The scroll slot drags out a world scroll; the encounter's inventory window is a prefab.
         GameObject worldScroll = EngineHost.NewPrefab("WorldScroll", typeof(SpriteRenderer), typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(WorldScroll2D));

@@ -44,14 +44,7 @@ public class GuidebookTests
         b.Level = new GameObject("Level").AddComponent<LevelController>()
             .SetField("sleepPanel", new GameObject("Sleep")).SetField("mainLocation", b.World);
         b.Level.PhysicalObjects = new List<GameObject>();
-        var camera = new GameObject("Camera");
-        camera.AddComponent<Camera>();
-        var spots = new List<CameraSceneSpot>();
-        foreach (CameraSceneId id in new[] { CameraSceneId.CraftRoom, CameraSceneId.Craft, CameraSceneId.Guidebook })
-            spots.Add(new GameObject(id.ToString()).AddComponent<CameraSceneSpot>()
-                .SetField("sceneId", id).SetField("entryPoint", new GameObject(id + "Point")));
-        b.Rooms = new GameObject("Rooms").AddComponent<CameraSceneController>().SetField("spots", spots)
-            .SetField("cameraScript", camera.AddComponent<CameraMover>()).SetField("initialScene", CameraSceneId.CraftRoom);
+        b.Rooms = SceneKit.Rooms(0f, CameraSceneId.CraftRoom, CameraSceneId.Craft, CameraSceneId.Guidebook);
 
         EntryDefinition fire = Def(1, "Огонь", Tab.Symbols),
             ink = Def(4, "Синие чернила", Tab.Ink), herb = Def(5, "Трава", Tab.Resources);

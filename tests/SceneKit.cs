@@ -67,6 +67,25 @@ static class SceneKit
     }
 
     /// <summary>
+    /// The main camera with its mover, and the scene controller with a spot per scene id given,
+    /// each spot its own entry point, spacing world units apart along x; the first is initial.
+    /// </summary>
+    public static CameraSceneController Rooms(float spacing, params CameraSceneId[] scenes)
+    {
+        var camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraMover));
+        var spots = new List<CameraSceneSpot>();
+        for (int i = 0; i < scenes.Length; i++)
+        {
+            var entry = new GameObject(scenes[i] + "Entry");
+            entry.transform.position = new Vector3(spacing * i, 0f, 0f);
+            spots.Add(entry.AddComponent<CameraSceneSpot>().SetField("sceneId", scenes[i]).SetField("entryPoint", entry));
+        }
+
+        return new GameObject("Scenes").AddComponent<CameraSceneController>().SetField("spots", spots)
+            .SetField("cameraScript", camera.GetComponent<CameraMover>()).SetField("initialScene", scenes[0]);
+    }
+
+    /// <summary>
     /// A dialogue window under the canvas: the panel with its line, name and options, the host with
     /// the option-button prefab, and the runtime that shows frames on it.
     /// </summary>

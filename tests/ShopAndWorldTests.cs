@@ -496,21 +496,9 @@ public class ShopAndWorldTests
 
         public World(int money)
         {
-            var cam = new GameObject("Main Camera", typeof(Camera), typeof(CameraMover));
-            cam.transform.position = new Vector3(0f, 0f, -10f);
-            Camera = cam.GetComponent<Camera>();
-            var spots = new List<CameraSceneSpot>();
-            CameraSceneId[] ids = { CameraSceneId.SaleRoom, CameraSceneId.InkShop, CameraSceneId.Street1, CameraSceneId.CraftRoom, CameraSceneId.Craft };
-            for (int i = 0; i < ids.Length; i++)
-            {
-                var entry = new GameObject(ids[i] + " entry");
-                entry.transform.position = new Vector3(20f * i, 0f, 0f);
-                spots.Add(new GameObject(ids[i].ToString()).AddComponent<CameraSceneSpot>()
-                    .SetField("sceneId", ids[i]).SetField("entryPoint", entry));
-            }
-
-            Scenes = new GameObject("Camera Scenes").AddComponent<CameraSceneController>()
-                .SetField("spots", spots).SetField("cameraScript", cam.GetComponent<CameraMover>());
+            Scenes = Rooms(20f, CameraSceneId.SaleRoom, CameraSceneId.InkShop, CameraSceneId.Street1, CameraSceneId.CraftRoom, CameraSceneId.Craft);
+            Camera = Camera.main;
+            Camera.transform.position = new Vector3(0f, 0f, -10f);
             new GameObject("Level").AddComponent<LevelController>()
                 .SetField("sleepPanel", new GameObject("Sleep panel"))
                 .PhysicalObjects = new List<GameObject>();

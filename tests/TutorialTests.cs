@@ -59,18 +59,7 @@ public class TutorialTests
     static void NewShopAndCamera(params CameraSceneId[] scenes)
     {
         new GameObject("Customers").AddComponent<CustomerManager>().SetField("spritesRender", new CharacterSpritesRender());
-        var camera = new GameObject("Main Camera", typeof(Camera), typeof(CameraMover));
-        var spots = new List<CameraSceneSpot>();
-        for (int i = 0; i < scenes.Length; i++)
-        {
-            var entry = new GameObject(scenes[i] + "Entry");
-            entry.transform.position = new Vector3(20f * i, 0f, 0f);
-            spots.Add(entry.AddComponent<CameraSceneSpot>().SetField("sceneId", scenes[i]).SetField("entryPoint", entry));
-        }
-
-        new GameObject("Scenes").AddComponent<CameraSceneController>()
-            .SetField("spots", spots).SetField("cameraScript", camera.GetComponent<CameraMover>())
-            .SetField("initialScene", scenes[0]);
+        Rooms(20f, scenes);
     }
 
     static bool[] Shown(TutorialController controller) =>
