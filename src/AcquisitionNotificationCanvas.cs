@@ -84,6 +84,16 @@ public class AcquisitionNotificationCanvas : MonoBehaviour
         EnsureLayoutGroup();
     }
 
+    private void OnEnable()
+    {
+        // Notices queued while this object was inactive could not start the queue; they are shown
+        // now.
+        if (!processing && queue.Count > 0)
+        {
+            StartCoroutine(ProcessQueue());
+        }
+    }
+
     private void OnDestroy()
     {
         if (Instance == this)
@@ -187,11 +197,13 @@ public class AcquisitionNotificationCanvas : MonoBehaviour
             icon = canvas.icons.GuidebookIcon;
         }
 
-        string header = !string.IsNullOrWhiteSpace(entry.Header) ? entry.Header : canvas.guidebookTitle;
+        string header = !string.IsNullOrWhiteSpace(entry.Header)
+            ? canvas.guidebookTitle + ": " + entry.Header
+            : canvas.guidebookTitle;
         // A tint with near-zero alpha, such as a default Color, is replaced by white so the icon
         // stays visible.
         Color tint = entry.Color.a > 0.01f ? entry.Color : Color.white;
-        canvas.Enqueue(icon, tint, canvas.guidebookTitle + ": " + header, canvas.guidebookAmountLabel);
+        canvas.Enqueue(icon, tint, header, canvas.guidebookAmountLabel);
     }
 
     public static void NotifyRewardFrame(RewardFrame reward)

@@ -256,6 +256,14 @@ public class AdventureManager : MonoBehaviour, IDialogueFlow
             return false;
         }
 
+        // Generate lazily when the day changed since the last preparation, before the closed flag
+        // is read, so a flag left from an earlier day is reset. This is skipped if CustomerManager
+        // is absent.
+        if (CustomerManager.Instance != null && preparedDay != CustomerManager.Instance.CurrentDay)
+        {
+            PrepareEventsForNewDay();
+        }
+
         // After leaving once today, only the repeat-entry dialogue can be shown. Without it,
         // re-entry is refused.
         if (explorationClosedForCurrentDay)
@@ -270,13 +278,6 @@ public class AdventureManager : MonoBehaviour, IDialogueFlow
 
             Debug.LogWarning("AdventureManager: exploration already ended for this day; assign Repeat Entry Same Day Event for re-entry.", this);
             return false;
-        }
-
-        // Generate lazily when the day changed since the last preparation. This is skipped if
-        // CustomerManager is absent.
-        if (CustomerManager.Instance != null && preparedDay != CustomerManager.Instance.CurrentDay)
-        {
-            PrepareEventsForNewDay();
         }
 
         if (currentEvents.Count == 0)
@@ -556,9 +557,17 @@ public class AdventureManager : MonoBehaviour, IDialogueFlow
     {
         // Requirements are checked before anything is consumed. Consuming destroys the counter
         // item and clears its registration.
+        // Currency is only checked here, not deducted.
+        if (button != null && button.RequiresCurrency && !CanFulfillButtonCurrencyRequirement(button))
+        {
+            return;
+        }
+
         if (button != null && button.RequiresCounterScroll)
         {
-            if (!CanFulfillButtonScrollRequirement(button) || !TryConsumeCounterScroll(button))
+            if (!CanFulfillButtonScrollRequirement(button)
+                || (button.RequiresCounterResource && !CanFulfillButtonResourceRequirement(button))
+                || !TryConsumeCounterScroll(button))
             {
                 return;
             }
@@ -570,12 +579,6 @@ public class AdventureManager : MonoBehaviour, IDialogueFlow
             {
                 return;
             }
-        }
-
-        // Currency is only checked here, not deducted.
-        if (button != null && button.RequiresCurrency && !CanFulfillButtonCurrencyRequirement(button))
-        {
-            return;
         }
 
         // Exploration control frames are handled here. Anything not matched falls through to the

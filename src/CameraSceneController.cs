@@ -124,9 +124,13 @@ public class CameraSceneController : MonoBehaviour
             return;
         }
 
-        // Smooth moves commit the scene only when the mover reports completion; if the mover
-        // ignores the request because it is already moving, the pending id is replaced and
-        // committed when that earlier move ends.
+        // Smooth moves commit the scene only when the mover reports completion. The mover ignores a
+        // request while it is already moving, so the pending id of that earlier move is kept.
+        if (cameraScript.IsMoving)
+        {
+            return;
+        }
+
         pendingScene = sceneId.Value;
         cameraScript.MoveToClosest(scene.EntryPoint);
     }

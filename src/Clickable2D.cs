@@ -184,11 +184,13 @@ public class Clickable2D : MonoBehaviour
         if (!highlight)
             return;
 
-        // Если это текущий подсвеченный, очищаем ссылку
-        if (currentHighlighted == this)
+        // Если это текущий подсвеченный, очищаем ссылку; иначе подсветки нет и цвет не трогаем
+        if (currentHighlighted != this)
         {
-            currentHighlighted = null;
+            return;
         }
+
+        currentHighlighted = null;
 
         // The color cached in Start is restored, so color changes made elsewhere while highlighted
         // are lost.

@@ -67,12 +67,17 @@ public class CustomerVisitAnimator : MonoBehaviour
         yield return null;
 
         float elapsed = 0f;
+        bool stateEntered = false;
         while (elapsed < fallbackSeconds)
         {
             AnimatorStateInfo state = animator.GetCurrentAnimatorStateInfo(layerIndex);
             // A state still in a transition or not yet at normalizedTime 1 is treated as still
-            // playing.
+            // playing; once entered and then left by an exit transition, it has finished.
             if (!animator.IsInTransition(layerIndex) && state.IsName(stateName) && state.normalizedTime >= 1f)
+                yield break;
+            if (state.IsName(stateName))
+                stateEntered = true;
+            else if (stateEntered)
                 yield break;
 
             elapsed += Time.deltaTime;

@@ -21,6 +21,10 @@ public class DialogueOptionButton : MonoBehaviour
 
     public void Setup(DialogueButton data, IDialogueFlow flow)
     {
+        // A button set up before may still be dimmed, so its normal colors are put back before
+        // they are cached again.
+        if (dialogueButton != null)
+            ApplyDisabledVisuals(false);
         dialogueFlow = flow;
         dialogueButton = data;
         icon.sprite = data.Sprite;

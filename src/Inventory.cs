@@ -349,11 +349,12 @@ public class Inventory : MonoBehaviour
     }
 
     /// <summary>
-    /// Events are hooked in Start rather than OnEnable, so after a disable and re-enable the
-    /// handlers removed in OnDisable are not re-added.
+    /// Events are hooked in Start rather than OnEnable, so the other managers exist by then; after a
+    /// disable, OnEnable runs Start again to re-add the handlers removed in OnDisable.
     /// </summary>
     void Start()
     {
+        started = true;
         if (CurrencyManager.Instance != null)
         {
             UpdateMoneyDisplay(CurrencyManager.Instance.Money);
@@ -373,6 +374,14 @@ public class Inventory : MonoBehaviour
         UpdateDayDisplay(CustomerManager.Instance != null ? CustomerManager.Instance.CurrentDay : 0);
         UpdateScrollsUI();
         UpdateResourcesUI();
+    }
+
+    private bool started;
+
+    private void OnEnable()
+    {
+        if (started)
+            Start();
     }
 
     private void OnDisable()

@@ -446,12 +446,9 @@ public partial class InventoryWindowUI : MonoBehaviour
         GridLayoutGroup grid = contentRoot.GetComponent<GridLayoutGroup>();
         if (grid != null)
         {
-            // Destroy is deferred and is the one allowed in play mode; DestroyImmediate is used
-            // outside play mode.
-            if (Application.isPlaying)
-                Destroy(grid);
-            else
-                DestroyImmediate(grid);
+            // Removed at once, even in play mode: a deferred Destroy would still hold the object's
+            // one layout group when the vertical group is added below.
+            DestroyImmediate(grid);
         }
 
         VerticalLayoutGroup vertical = contentRoot.GetComponent<VerticalLayoutGroup>();

@@ -629,7 +629,7 @@ public class ShopController : MonoBehaviour
             total += lineTotal;
         }
 
-        if (orders.Count == 0 || total <= 0)
+        if (orders.Count == 0 || total < 0)
         {
             return false;
         }

@@ -309,9 +309,9 @@ public class SigilDrawingAccuracyEvaluator : MonoBehaviour
             // Any alpha above zero counts as drawn, so even a faint anti-aliased edge of a stroke
             // adds to drawnCount and can count as outside.
             bool isDrawn = drawnPixels[index].a > 0;
-            // Completion is measured against every filled pixel of the template, not only
-            // contourMask, so a solid shape asks the player to reach its interior too.
-            bool isContour = templateMask[index];
+            // Completion is measured against the contour shown in the preview, so tracing the
+            // outline of a solid shape completes it.
+            bool isContour = contourMask[index];
             bool isAccepted = acceptedDrawMask[index];
 
             if (isContour)

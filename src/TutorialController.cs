@@ -186,7 +186,8 @@ public class TutorialController : MonoBehaviour
         }
 
         TutorialStep active = steps[index];
-        active.RefreshHole();
+        if (active != null)
+            active.RefreshHole();
         ApplyDimForStep(active);
         StepShown?.Invoke(index);
     }

@@ -278,9 +278,10 @@ public class TutorialDimBlocker : MonoBehaviour, ICanvasRaycastFilter
             return Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(radiusUv - soft, radiusUv + soft, distance));
         }
 
-        float halfW = radiusUv;
-        // In UV terms, the same pixel half-size is shorter across the wider axis.
-        float halfH = radiusUv / Mathf.Max(aspect, 0.01f);
+        // radiusUv is in height units; across the width the same pixel half-size is divided by
+        // the aspect.
+        float halfW = radiusUv / Mathf.Max(aspect, 0.01f);
+        float halfH = radiusUv;
         float du = Mathf.Abs(u - centerUv.x);
         float dv = Mathf.Abs(v - centerUv.y);
 
@@ -314,9 +315,8 @@ public class TutorialDimBlocker : MonoBehaviour, ICanvasRaycastFilter
             (screenCenter.y - pixel.y) / pixel.height);
 
         float radiusPixels = holeRadiusPixels + padding;
-        // The radius is divided by the smaller side, matching the height units used in
-        // ComputeMaskAlpha on landscape screens.
-        radiusUv = radiusPixels / Mathf.Min(pixel.width, pixel.height);
+        // The radius is divided by the height, matching the height units used in ComputeMaskAlpha.
+        radiusUv = radiusPixels / pixel.height;
         aspect = pixel.width / Mathf.Max(pixel.height, 1f);
 
         return radiusUv > 0.0001f;

@@ -69,7 +69,7 @@ public class TutorialStep : MonoBehaviour
     {
         var corners = new Vector3[4];
         target.GetWorldCorners(corners);
-        Vector2 worldCenter = (corners[0] + corners[2]) * 0.5f;
+        Vector3 worldCenter = (corners[0] + corners[2]) * 0.5f;
 
         // localPoint is in the parent's space; writing it to anchoredPosition lands on target only
         // when the hole's anchors sit at the parent's pivot.

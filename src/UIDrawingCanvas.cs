@@ -153,7 +153,6 @@ public class UIDrawingCanvas : MonoBehaviour
         {
             isPaintingStroke = true;
             PaintAt(currentPixel);
-            lastPixelPos = currentPixel;
         }
 
         if (IsPointerReleased())
@@ -167,8 +166,8 @@ public class UIDrawingCanvas : MonoBehaviour
     {
         if (lastPixelPos.HasValue)
         {
-            // Skips samples closer than the minimum distance; lastPixelPos still moves to the new
-            // pixel afterwards.
+            // Skips samples closer than the minimum distance; lastPixelPos stays at the last
+            // painted pixel, so slow moves add up until they reach it.
             if ((currentPixel - lastPixelPos.Value).sqrMagnitude < minPaintDistancePixels * minPaintDistancePixels)
                 return;
         }
@@ -177,6 +176,7 @@ public class UIDrawingCanvas : MonoBehaviour
             DrawLine(lastPixelPos.Value, currentPixel, brushRadius, brushColor);
         else
             DrawCircle(currentPixel.x, currentPixel.y, brushRadius, brushColor, true);
+        lastPixelPos = currentPixel;
     }
 
     private void FlushTextureIfDirty()

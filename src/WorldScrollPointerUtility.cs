@@ -22,9 +22,9 @@ public static class WorldScrollPointerUtility
         Vector2 mouseWorld = Camera.main.ScreenToWorldPoint(Input.mousePosition);
         Collider2D[] hits = Physics2D.OverlapPointAll(mouseWorld);
 
-        // A higher z wins, and on equal z the later hit wins, because only a strictly lower z is
-        // skipped.
-        float closestZ = float.MinValue;
+        // A lower z is nearer the 2D camera and wins, and on equal z the later hit wins, because
+        // only a strictly higher z is skipped.
+        float closestZ = float.MaxValue;
         Component topScrollTemp = null;
 
         foreach (Collider2D col in hits)
@@ -34,7 +34,7 @@ public static class WorldScrollPointerUtility
 
             float z = col.transform.position.z;
             // Colliders of other objects still go through this test but do not change closestZ.
-            if (z < closestZ)
+            if (z > closestZ)
                 continue;
 
             var scroll = col.GetComponent<WorldScroll2D>();

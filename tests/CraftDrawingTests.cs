@@ -10,7 +10,7 @@ using static SceneKit;
 public class CraftDrawingTests
 {
     // The main shape button (the drawing area) is 512x512 at the screen centre, one screen pixel a
-    // texture pixel; the 64 px ring sprite (radius 24) is stretched 8x onto it.
+    // texture pixel; the 256 px ring sprite (radius 96) is stretched 2x onto it.
     const float Cx = 960f, Cy = 540f, Ring = 192f;
     // The symbol and ink panels stack their buttons (a decoy first): the ring and the ink are the second.
     static readonly Vector2 SymbolButton = new Vector2(260f, 390f), InkSwitch = new Vector2(1660f, 840f),
@@ -34,7 +34,7 @@ public class CraftDrawingTests
 
     // The crafting scene: level, camera rooms, guidebook, inventory (a dot and the ring symbol, a water ink
     // and the fire ink), the workbench in the main location and CraftSystemV2 with its window, panels and buttons.
-    static Bench Load(int inkUnits, SigilStarRatingTable table = null)
+    static Bench Load(int inkUnits, SigilStarRatingTable table = null, Sprite sigil = null)
     {
         EngineHost.Reset();
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH",
@@ -45,7 +45,7 @@ public class CraftDrawingTests
             .SetField("mainLocation", main).PhysicalObjects = new List<GameObject>();
         Rooms(0f, CameraSceneId.CraftRoom, CameraSceneId.Craft, CameraSceneId.Guidebook);
 
-        var symbol = ScriptableObject.CreateInstance<SigilSymbol>().SetField("sprite", RingSprite()).SetField("NameSymbol", "Ring");
+        var symbol = ScriptableObject.CreateInstance<SigilSymbol>().SetField("sprite", sigil ?? RingSprite()).SetField("NameSymbol", "Ring");
         b.Ink = ScriptableObject.CreateInstance<Ink>().SetField("color", Color.red).SetField("elementType", ElementType.Fire);
         var page = ScriptableObject.CreateInstance<EntryDefinition>().SetField("id", 7);
         b.Guidebook = new GameObject("Guidebook").AddComponent<Guidebook>()
@@ -139,13 +139,13 @@ public class CraftDrawingTests
         EngineHost.RunSeconds(0.3f);
     }
 
-    // Along the ring from angle 0, the given part of a full turn, 8 px a frame.
-    static IEnumerable<Vector2> Arc(float part)
+    // Along the ring (or another radius) from angle 0, the given part of a full turn, 8 px a frame.
+    static IEnumerable<Vector2> Arc(float part, float radius = Ring)
     {
         for (int i = 0; i <= (int)(150 * part); i++)
         {
             float a = 2f * MathF.PI * i / 150f;
-            yield return new Vector2(Cx + Ring * MathF.Cos(a), Cy + Ring * MathF.Sin(a));
+            yield return new Vector2(Cx + radius * MathF.Cos(a), Cy + radius * MathF.Sin(a));
         }
     }
 
@@ -197,6 +197,34 @@ public class CraftDrawingTests
             Assert.Empty(b.Inventory.Scrolls);
         else
             Assert.Equal(stars, Assert.Single(b.Inventory.Scrolls).Stars);
+    }
+
+    // A solid disc shows its outline in the preview; tracing that outline completes the shape.
+    [Fact]
+    public void TracingTheOutlineOfASolidShapeCraftsAStarredScroll()
+    {
+        Bench b = Load(300, sigil: RingSprite(-1f));
+        OpenAndPick(b);
+
+        Drag(Arc(1f, 200f));
+        FinishAndWait();
+        Assert.True(EngineHost.ClickUI(ClaimButton));
+        Assert.Equal(3, Assert.Single(b.Inventory.Scrolls).Stars);
+    }
+
+    // With a minimum paint distance of 4 px, a stroke moving 1 px a frame is still painted all along.
+    [Fact]
+    public void ASlowStrokeIsPaintedAlongItsWholeLength()
+    {
+        Bench b = Load(300);
+        OpenAndPick(b);
+        var canvas = UnityEngine.Object.FindFirstObjectByType<UIDrawingCanvas>().SetField("minPaintDistancePixels", 4f);
+
+        var slow = new List<Vector2>();
+        for (int i = 0; i <= 40; i++)
+            slow.Add(new Vector2(Cx + Ring, Cy + i));
+        Drag(slow);
+        Assert.True(canvas.PixelBuffer[(256 + 40) * 512 + 256 + (int)Ring].a > 0);
     }
 
     [Fact]

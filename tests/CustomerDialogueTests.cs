@@ -33,6 +33,14 @@ public class CustomerDialogueTests
         Assert.Equal("Thank you!", shop.LineText.text);
         Assert.Equal(7, shop.Currency.Money);
         Assert.Equal(new[] { "Bye" }, shop.OptionTexts());
+
+        // The button set up again for a dimmed choice, then for a plain one, gets its colours back.
+        var button = shop.Options()[0].GetComponent<DialogueOptionButton>();
+        Color normal = shop.Options()[0].GetComponent<Image>().color;
+        button.Setup(locked, Object.FindFirstObjectByType<CustomerDialogueManager>());
+        Assert.NotEqual(normal, shop.Options()[0].GetComponent<Image>().color);
+        button.Setup(Option("Bye", null), Object.FindFirstObjectByType<CustomerDialogueManager>());
+        Assert.Equal(normal, shop.Options()[0].GetComponent<Image>().color);
         Assert.Empty(EngineHost.Exceptions);
     }
 

@@ -370,7 +370,7 @@ public class ExplorationTests
         Frame frame = ending == "exit" ? Asset<AdventureExitExplorationFrame>("Exit")
             : ending == "leave" ? Asset<AdventureLeaveForestFrame>("Leave").SetField("targetScene", CameraSceneId.ForestStreet2)
             : Asset<AdventureDefeatFrame>("Defeat");
-        var f = NewForest(Config(0, new EventChain[0], Story(0, Event("Bear", Line("A bear!", Option("Run", frame))))),
+        var f = NewForest(Config(0, new EventChain[0], Story(0, Event("Bear", Line("A bear!", Option("Run", frame)))), Story(1, Event("Wolf"))),
             repeatEntry: Event("Again", Line("You were here today.", Option("OK"))));
 
         EnterForest();
@@ -383,6 +383,12 @@ public class ExplorationTests
         Choose(f, "OK");
         Assert.Null(Shown(f));
         Assert.Equal(CameraSceneId.ForestStreet1, CameraSceneController.Instance.ActiveScene);
+
+        // A new day that the level does not prepare (no adventure manager on it) opens the forest again.
+        LevelController.Instance.SetField("adventureManager", null);
+        Sleep();
+        EnterForest();
+        Assert.Equal("Wolf", Shown(f));
         Assert.Empty(EngineHost.Exceptions);
     }
 

@@ -74,7 +74,8 @@ public class InventoryWindowTests
         foreach (GameObject area in new[] { scrollArea, resourcesArea })
         {
             Rect(area, new Vector2(700f, 400f), Vector2.zero);
-            area.GetComponent<ScrollRect>().content = (RectTransform)Ui("Content", area.transform).transform;
+            // The content still carries a grid layout group from the scene.
+            area.GetComponent<ScrollRect>().content = (RectTransform)Ui("Content", area.transform, typeof(GridLayoutGroup)).transform;
         }
         scrollContent = scrollArea.GetComponent<ScrollRect>().content;
         resourcesContent = resourcesArea.GetComponent<ScrollRect>().content;

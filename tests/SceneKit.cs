@@ -23,18 +23,19 @@ static class SceneKit
     public static Sprite NewSprite() =>
         Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f), 100f);
 
-    /// <summary>A 64 px sprite holding a black ring of radius 24 px on a clear ground.</summary>
-    public static Sprite RingSprite()
+    /// <summary>A 256 px sprite holding a black ring from radius <paramref name="hole"/> to 102 px on a clear
+    /// ground (the default ring is 12 px wide around radius 96; a hole below 0 gives a solid disc).</summary>
+    public static Sprite RingSprite(float hole = 90f)
     {
-        var texture = new Texture2D(64, 64, TextureFormat.RGBA32, false);
-        for (int y = 0; y < 64; y++)
-            for (int x = 0; x < 64; x++)
+        var texture = new Texture2D(256, 256, TextureFormat.RGBA32, false);
+        for (int y = 0; y < 256; y++)
+            for (int x = 0; x < 256; x++)
             {
-                float d = Vector2.Distance(new Vector2(x + 0.5f, y + 0.5f), new Vector2(32f, 32f));
-                texture.SetPixel(x, y, Mathf.Abs(d - 24f) <= 1.5f ? Color.black : new Color(0f, 0f, 0f, 0f));
+                float d = Vector2.Distance(new Vector2(x + 0.5f, y + 0.5f), new Vector2(128f, 128f));
+                texture.SetPixel(x, y, d >= hole && d <= 102f ? Color.black : new Color(0f, 0f, 0f, 0f));
             }
         texture.Apply();
-        return Sprite.Create(texture, new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f), 100f);
+        return Sprite.Create(texture, new Rect(0, 0, 256, 256), new Vector2(0.5f, 0.5f), 100f);
     }
 
     /// <summary>The screen point at the centre of a UI object's rectangle.</summary>

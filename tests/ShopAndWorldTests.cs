@@ -118,6 +118,7 @@ public class ShopAndWorldTests
         EngineHost.Reset();
         var w = new World(money: 0);
         Button toStreet = w.AddTravelButton(CameraSceneId.Street1, new Vector2(100f, 100f));
+        Button toShop = w.AddTravelButton(CameraSceneId.InkShop, new Vector2(300f, 100f));
         SpriteRenderer sign = w.AddSprite("Sign", new Vector3(3f, 0f, 0f));
         sign.gameObject.AddComponent<MovingInteraction>().SetField("sceneId", CameraSceneId.InkShop);
         var views = new List<CameraSceneId>();
@@ -138,6 +139,7 @@ public class ShopAndWorldTests
         Assert.True(EngineHost.ClickUI(Center(toStreet)));
         EngineHost.RunSeconds(1f); // 40 units at 0.05 s each take 2 s
         Assert.Equal(CameraSceneId.SaleRoom, w.Scenes.ActiveScene);
+        Assert.True(EngineHost.ClickUI(Center(toShop))); // ignored while the camera moves
         EngineHost.RunSeconds(1.1f);
         Assert.Equal(new Vector3(40f, 0f, -10f), w.Camera.transform.position);
         Assert.Equal(new[] { CameraSceneId.InkShop, CameraSceneId.SaleRoom, CameraSceneId.Street1 }, views);

@@ -143,6 +143,10 @@ public class TutorialTests
 
         EngineHost.ClickUI(Center + new Vector2(dx, dy));
         Assert.Equal(reachesButton ? 1 : 0, clicks);
+        // The drawn mask (512 px over the 1920x1080 screen) is clear where the click passes.
+        Texture2D mask = ((Component)EngineHost.GetField(tutorial, "dimBlocker")).GetComponent<Image>().sprite.texture;
+        Vector2 uv = (Center + new Vector2(dx, dy)) / new Vector2(1920f, 1080f) * 511f;
+        Assert.Equal(reachesButton, mask.GetPixels32()[Mathf.RoundToInt(uv.y) * 512 + Mathf.RoundToInt(uv.x)].a < 128);
     }
 
     [Theory]

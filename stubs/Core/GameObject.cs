@@ -89,7 +89,9 @@ namespace UnityEngine
                 Debug.LogError("AddComponent: cannot add " + type);
                 return null;
             }
-            if (type.IsDefined(typeof(DisallowMultipleComponent), true) && GetComponent(type) != null)
+            Type single = type;
+            while (single != null && !single.IsDefined(typeof(DisallowMultipleComponent), false)) single = single.BaseType;
+            if (single != null && GetComponent(single) != null)
             {
                 Debug.LogWarning("AddComponent: " + type.Name + " allows one per object");
                 return null;

@@ -31,6 +31,7 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
+    [DisallowMultipleComponent]
     public abstract class LayoutGroup : UIBehaviour
     {
         [SerializeField] private RectOffset m_Padding = new RectOffset();
