@@ -563,11 +563,14 @@ public class AdventureManager : MonoBehaviour, IDialogueFlow
             return;
         }
 
+        if (button != null && button.RequiresCounterResource && !CanFulfillButtonResourceRequirement(button))
+        {
+            return;
+        }
+
         if (button != null && button.RequiresCounterScroll)
         {
-            if (!CanFulfillButtonScrollRequirement(button)
-                || (button.RequiresCounterResource && !CanFulfillButtonResourceRequirement(button))
-                || !TryConsumeCounterScroll(button))
+            if (!CanFulfillButtonScrollRequirement(button) || !TryConsumeCounterScroll(button))
             {
                 return;
             }

@@ -36,11 +36,13 @@ public class CustomerDialogueTests
 
         // The button set up again for a dimmed choice, then for a plain one, gets its colours back.
         var button = shop.Options()[0].GetComponent<DialogueOptionButton>();
-        Color normal = shop.Options()[0].GetComponent<Image>().color;
-        button.Setup(locked, Object.FindFirstObjectByType<CustomerDialogueManager>());
-        Assert.NotEqual(normal, shop.Options()[0].GetComponent<Image>().color);
-        button.Setup(Option("Bye", null), Object.FindFirstObjectByType<CustomerDialogueManager>());
-        Assert.Equal(normal, shop.Options()[0].GetComponent<Image>().color);
+        var icon = button.GetComponent<Image>();
+        var flow = Object.FindFirstObjectByType<CustomerDialogueManager>();
+        Color normal = icon.color;
+        button.Setup(locked, flow);
+        Assert.NotEqual(normal, icon.color);
+        button.Setup(Option("Bye", null), flow);
+        Assert.Equal(normal, icon.color);
         Assert.Empty(EngineHost.Exceptions);
     }
 

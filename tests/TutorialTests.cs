@@ -137,15 +137,16 @@ public class TutorialTests
         int clicks = 0;
         var tutorial = NewTutorial(out Transform canvas, Vector2.zero).SetField("playOnEnable", true);
         NewButton("Under", canvas, Vector2.zero, 400f, () => clicks++).transform.SetAsFirstSibling();
-        ((Component)EngineHost.GetField(tutorial, "dimBlocker")).SetField("circularHole", circular);
+        var blocker = ((Component)EngineHost.GetField(tutorial, "dimBlocker")).SetField("circularHole", circular);
         EngineHost.LoadScene();
         EngineHost.Frames(2);
 
-        EngineHost.ClickUI(Center + new Vector2(dx, dy));
+        Vector2 point = Center + new Vector2(dx, dy);
+        EngineHost.ClickUI(point);
         Assert.Equal(reachesButton ? 1 : 0, clicks);
         // The drawn mask (512 px over the 1920x1080 screen) is clear where the click passes.
-        Texture2D mask = ((Component)EngineHost.GetField(tutorial, "dimBlocker")).GetComponent<Image>().sprite.texture;
-        Vector2 uv = (Center + new Vector2(dx, dy)) / new Vector2(1920f, 1080f) * 511f;
+        Texture2D mask = blocker.GetComponent<Image>().sprite.texture;
+        Vector2 uv = point / new Vector2(1920f, 1080f) * 511f;
         Assert.Equal(reachesButton, mask.GetPixels32()[Mathf.RoundToInt(uv.y) * 512 + Mathf.RoundToInt(uv.x)].a < 128);
     }
 
