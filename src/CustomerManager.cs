@@ -479,15 +479,15 @@ public class CustomerManager : MonoBehaviour
         }
     }
 
-    private void PrepareCustomerAtIndex(int id)
+    private void PrepareCustomerAtIndex(int index)
     {
-        if (id < 0 || id >= todaysQueue.Count)
+        if (index < 0 || index >= todaysQueue.Count)
         {
-            Debug.LogWarning($"CustomerManager: индекс клиента вне очереди: {id}", this);
+            Debug.LogWarning($"CustomerManager: индекс клиента вне очереди: {index}", this);
             return;
         }
 
-        CurrentCustomer = todaysQueue[id];
+        CurrentCustomer = todaysQueue[index];
         // Set before the type switch so any new customer starts out awaiting its dialogue.
         pendingDialogueForCurrentCustomer = true;
         NotifyCustomerChanged();
