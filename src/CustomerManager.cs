@@ -465,8 +465,6 @@ public class CustomerManager : MonoBehaviour
 
         switch (CurrentCustomer)
         {
-            // SpecialStoryCustomer is matched before StoryCustomer, which suggests it derives from
-            // it; reordering these cases would send special customers down the story branch.
             case SpecialStoryCustomer specialStoryCustomer:
                 customerDialogueManager.StartDialog(specialStoryCustomer.StartDialogueFrame, specialStoryCustomer);
                 break;
@@ -494,8 +492,6 @@ public class CustomerManager : MonoBehaviour
 
         switch (CurrentCustomer)
         {
-            // Same order rule as in StartDialogueForCurrentCustomer: the special type is checked
-            // first.
             case SpecialStoryCustomer specialStoryCustomer:
                 PrepareSpecialStoryCustomer(specialStoryCustomer);
                 break;
