@@ -28,9 +28,9 @@ public class DialoguePanelUI : MonoBehaviour
     /// <summary>
     /// The stars argument does not appear in the output.
     /// </summary>
-    public void UpdatePriceDisplay(int price, int mana, int stars)
+    public void UpdatePriceDisplay(int price, int reputation, int stars)
     {
-        string priceText = string.Format("{0} ({1}$ + {2}(<>))", originalText, price, mana);
+        string priceText = string.Format("{0} ({1}$ + {2}(<>))", originalText, price, reputation);
         text.text = priceText;
     }
 
