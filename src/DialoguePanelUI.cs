@@ -30,8 +30,7 @@ public class DialoguePanelUI : MonoBehaviour
     /// </summary>
     public void UpdatePriceDisplay(int price, int reputation, int stars)
     {
-        string priceText = string.Format("{0} ({1}$ + {2}(<>))", originalText, price, reputation);
-        text.text = priceText;
+        text.text = string.Format("{0} ({1}$ + {2}(<>))", originalText, price, reputation);
     }
 
     public void ResetPriceDisplay()
