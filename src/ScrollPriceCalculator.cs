@@ -18,7 +18,7 @@ public class ScrollPriceCalculator : MonoBehaviour
     public int CalculatePrice(Scroll scroll)
     {
         // Reputation 100 is neutral, giving a factor of 1.
-        int global = CurrencyManager.Instance != null ? CurrencyManager.Instance.GlobalReputation : 100;
+        int global = CurrencyManager.Instance != null ? CurrencyManager.Instance.GlobalReputation : CurrencyManager.DefaultGlobalReputation;
         return CalculatePrice(scroll, global);
     }
 
