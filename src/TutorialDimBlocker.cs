@@ -146,10 +146,10 @@ public class TutorialDimBlocker : MonoBehaviour, ICanvasRaycastFilter
         if (sharedWhiteSprite != null)
             return sharedWhiteSprite;
 
-        Texture2D w = Texture2D.whiteTexture;
+        Texture2D whiteTexture = Texture2D.whiteTexture;
         sharedWhiteSprite = Sprite.Create(
-            w,
-            new Rect(0f, 0f, w.width, w.height),
+            whiteTexture,
+            new Rect(0f, 0f, whiteTexture.width, whiteTexture.height),
             new Vector2(0.5f, 0.5f),
             100f);
         return sharedWhiteSprite;
@@ -305,19 +305,19 @@ public class TutorialDimBlocker : MonoBehaviour, ICanvasRaycastFilter
 
         // Screen Space Overlay canvases need a null camera for screen conversion.
         Camera eventCamera = canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
-        Rect pixel = canvas.pixelRect;
+        Rect pixelRect = canvas.pixelRect;
 
         hole.GetWorldCorners(holeCorners);
         // Corners 0 and 2 are bottom-left and top-right, so their midpoint is the rect centre.
         Vector2 screenCenter = RectTransformUtility.WorldToScreenPoint(eventCamera, (holeCorners[0] + holeCorners[2]) * 0.5f);
         centerUv = new Vector2(
-            (screenCenter.x - pixel.x) / pixel.width,
-            (screenCenter.y - pixel.y) / pixel.height);
+            (screenCenter.x - pixelRect.x) / pixelRect.width,
+            (screenCenter.y - pixelRect.y) / pixelRect.height);
 
         float radiusPixels = holeRadiusPixels + padding;
         // The radius is divided by the height, matching the height units used in ComputeMaskAlpha.
-        radiusUv = radiusPixels / pixel.height;
-        aspect = pixel.width / Mathf.Max(pixel.height, 1f);
+        radiusUv = radiusPixels / pixelRect.height;
+        aspect = pixelRect.width / Mathf.Max(pixelRect.height, 1f);
 
         return radiusUv > 0.0001f;
     }
@@ -331,8 +331,8 @@ public class TutorialDimBlocker : MonoBehaviour, ICanvasRaycastFilter
         for (int i = transform.childCount - 1; i >= 0; i--)
         {
             Transform child = transform.GetChild(i);
-            string n = child.name;
-            if (n != "Top" && n != "Bottom" && n != "Left" && n != "Right")
+            string childName = child.name;
+            if (childName != "Top" && childName != "Bottom" && childName != "Left" && childName != "Right")
                 continue;
 
             if (Application.isPlaying)
