@@ -421,22 +421,22 @@ public class SigilDrawingAccuracyEvaluator : MonoBehaviour
                 }
 
                 bool isContour = false;
-                for (int offsetY = y - 1; offsetY <= y + 1 && !isContour; offsetY++)
+                for (int ny = y - 1; ny <= y + 1 && !isContour; ny++)
                 {
-                    for (int offsetX = x - 1; offsetX <= x + 1; offsetX++)
+                    for (int nx = x - 1; nx <= x + 1; nx++)
                     {
-                        if (offsetX == x && offsetY == y)
+                        if (nx == x && ny == y)
                         {
                             continue;
                         }
 
-                        if (offsetX < 0 || offsetY < 0 || offsetX >= width || offsetY >= height)
+                        if (nx < 0 || ny < 0 || nx >= width || ny >= height)
                         {
                             isContour = true;
                             break;
                         }
 
-                        if (!filledMask[(offsetY * width) + offsetX])
+                        if (!filledMask[(ny * width) + nx])
                         {
                             isContour = true;
                             break;
