@@ -983,10 +983,10 @@ public class CraftSystemV2 : MonoBehaviour, ICraftWorkbench
 
         EnsureDrawingSession();
         float accuracy = drawingSession != null ? drawingSession.Evaluate() : 0f;
-        bool locationOk = drawingSession != null && drawingSession.Passed();
+        bool accuracyPassed = drawingSession != null && drawingSession.Passed();
         bool inkCompatible = currentSigilSymbol != null
                              && currentSigilSymbol.IsInkCompatible(currentInk);
-        bool passed = locationOk && inkCompatible;
+        bool passed = accuracyPassed && inkCompatible;
         lastCraftAccuracy = accuracy;
         lastCraftPassed = passed;
 
