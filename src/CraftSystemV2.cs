@@ -905,9 +905,8 @@ public class CraftSystemV2 : MonoBehaviour, ICraftWorkbench
 
         if (craftButton != null)
         {
-            bool interactable = !isCompletingCraft
+            craftButton.interactable = !isCompletingCraft
                 && (drawing ? canFinish : canDrawWithInk);
-            craftButton.interactable = interactable;
         }
 
         // The label is kept as-is when neither action is possible, so a hidden or disabled button
