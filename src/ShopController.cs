@@ -736,7 +736,7 @@ public class ShopController : MonoBehaviour
         // Rows give the daily stock in packs and the limit is counted in ink units; for example, a
         // stock of 3 gives a limit of 300. If no row sells this ink, the stock stays 0 and CanBuy
         // always refuses.
-        int dailyLimitInk = dailyStock * 100;
+        int dailyLimitInk = dailyStock * ShopItemRow.InkUnitsPerPack;
         if (!ShopDailyStock.CanBuy(ink, dailyLimitInk, quantity))
         {
             return false;
