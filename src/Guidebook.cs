@@ -600,17 +600,17 @@ public class Guidebook : MonoBehaviour
             return;
 
         var buttons = GetComponentsInChildren<UnityEngine.UI.Button>(true);
-        foreach (var b in buttons)
+        foreach (var button in buttons)
         {
-            int n = b.onClick.GetPersistentEventCount();
-            for (int i = 0; i < n; i++)
+            int listenerCount = button.onClick.GetPersistentEventCount();
+            for (int i = 0; i < listenerCount; i++)
             {
                 // Matches only persistent (inspector-set) listeners that call CloseGuidebook on
                 // this component; listeners added from code are not seen.
-                if (b.onClick.GetPersistentTarget(i) == (UnityEngine.Object)this &&
-                    b.onClick.GetPersistentMethodName(i) == nameof(CloseGuidebook))
+                if (button.onClick.GetPersistentTarget(i) == (UnityEngine.Object)this &&
+                    button.onClick.GetPersistentMethodName(i) == nameof(CloseGuidebook))
                 {
-                    leaveWorkbenchButton = b;
+                    leaveWorkbenchButton = button;
                     return;
                 }
             }
