@@ -607,7 +607,7 @@ public class Guidebook : MonoBehaviour
             {
                 // Matches only persistent (inspector-set) listeners that call CloseGuidebook on
                 // this component; listeners added from code are not seen.
-                if (button.onClick.GetPersistentTarget(i) == (UnityEngine.Object)this &&
+                if (button.onClick.GetPersistentTarget(i) == this &&
                     button.onClick.GetPersistentMethodName(i) == nameof(CloseGuidebook))
                 {
                     leaveWorkbenchButton = button;
