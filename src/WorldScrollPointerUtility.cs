@@ -25,7 +25,6 @@ public static class WorldScrollPointerUtility
         // A lower z is nearer the 2D camera and wins, and on equal z the later hit wins, because
         // only a strictly higher z is skipped.
         float closestZ = float.MaxValue;
-        Component topScrollTemp = null;
 
         foreach (Collider2D col in hits)
         {
@@ -41,7 +40,7 @@ public static class WorldScrollPointerUtility
             if (scroll != null)
             {
                 closestZ = z;
-                topScrollTemp = scroll;
+                topScroll = scroll;
                 continue;
             }
 
@@ -49,11 +48,10 @@ public static class WorldScrollPointerUtility
             if (ingredient != null)
             {
                 closestZ = z;
-                topScrollTemp = ingredient;
+                topScroll = ingredient;
             }
         }
 
-        topScroll = topScrollTemp;
         return topScroll != null;
     }
 
