@@ -161,10 +161,10 @@ public class ProductArea : MonoBehaviour
 
         // A registered scroll takes precedence, so a registered resource is only checked when no
         // scroll is registered.
-        WorldScroll2D scroll = flow.CurrentSellScroll;
-        if (scroll != null)
+        WorldScroll2D worldScroll = flow.CurrentSellScroll;
+        if (worldScroll != null)
         {
-            Scroll data = scroll.ScrollData;
+            Scroll data = worldScroll.ScrollData;
             if (flow.CanAcceptScroll(data))
             {
                 flow.CanSell = true;
@@ -182,11 +182,11 @@ public class ProductArea : MonoBehaviour
             return;
         }
 
-        WorldResource2D wr = flow.CurrentSellResource;
-        if (wr == null)
+        WorldResource2D worldResource = flow.CurrentSellResource;
+        if (worldResource == null)
             return;
 
-        Resource resource = wr.ResourceData;
+        Resource resource = worldResource.ResourceData;
         if (flow.CanAcceptResource(resource))
         {
             flow.CanSell = true;
