@@ -413,11 +413,11 @@ public class Inventory : MonoBehaviour
             window.ResolveUi();
         }
 
-        InventoryWindowUI[] ownedUis = FindObjectsByType<InventoryWindowUI>(
+        InventoryWindowUI[] sceneUis = FindObjectsByType<InventoryWindowUI>(
             FindObjectsInactive.Include,
             FindObjectsSortMode.None);
 
-        foreach (InventoryWindowUI ui in ownedUis)
+        foreach (InventoryWindowUI ui in sceneUis)
         {
             if (ui == null || IsWindowUiBound(ui))
             {
