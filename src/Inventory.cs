@@ -507,12 +507,12 @@ public class Inventory : MonoBehaviour
         if (requirements == null || requirements.Length == 0)
             return true;
 
-        foreach (var s in scrolls)
+        foreach (var scroll in scrolls)
         {
-            if (s == null) continue;
+            if (scroll == null) continue;
             foreach (var req in requirements)
             {
-                if (req != null && req.IsSatisfiedBy(s))
+                if (req != null && req.IsSatisfiedBy(scroll))
                     return true;
             }
         }
@@ -530,15 +530,15 @@ public class Inventory : MonoBehaviour
 
         for (int i = 0; i < scrolls.Count; i++)
         {
-            Scroll s = scrolls[i];
-            if (s == null) continue;
+            Scroll scroll = scrolls[i];
+            if (scroll == null) continue;
             foreach (var req in requirements)
             {
                 if (req == null) continue;
-                if (req.IsSatisfiedBy(s))
+                if (req.IsSatisfiedBy(scroll))
                 {
-                    consumed = s;
-                    RemoveScroll(s);
+                    consumed = scroll;
+                    RemoveScroll(scroll);
                     // RemoveScroll already raises OnScrollsChanged, which Start wires to
                     // UpdateScrollsUI, so the shelves may be rebuilt twice.
                     UpdateScrollsUI();
