@@ -11,9 +11,9 @@ public class SceneChangeButton : MonoBehaviour
 
     void Start()
     {
-        if (TryGetComponent(out Button b))
+        if (TryGetComponent(out Button button))
         {
-            CameraSceneController.Instance.RegisterButton(b, targetScene);
+            CameraSceneController.Instance.RegisterButton(button, targetScene);
         }
         else
         {
