@@ -172,11 +172,11 @@ public class LevelController : MonoBehaviour
     /// <summary> Active / не активные physics‑объекты </summary>
     void SetPhysicalObjects(bool state)
     {
-        foreach (GameObject po in PhysicalObjects)
+        foreach (GameObject physicalObject in PhysicalObjects)
         {
-            if (po != null)
+            if (physicalObject != null)
             {
-                po.SetActive(state);
+                physicalObject.SetActive(state);
             }
         }
     }
