@@ -96,9 +96,9 @@ public class Clickable2D : MonoBehaviour
     {
         if (!TryGetTopInteractableUnderPointer(out var topObject, ignoreUiBlock) || topObject == null)
             return false;
-        var inter = topObject.GetComponent<IInteractable>();
-        inter?.Interact();
-        return inter != null;
+        var interactable = topObject.GetComponent<IInteractable>();
+        interactable?.Interact();
+        return interactable != null;
     }
 
     /// <summary>
